@@ -1,0 +1,52 @@
+using System;
+using System.Net;
+using System.Text;
+using System.IO;
+
+namespace torrirex.appserver.cfg.network {
+  /// <summary>
+  /// Listens on the registration URL, sends a request to the access URL and checks that the same
+  /// body came back, proving the access URL reaches this listener.
+  /// </summary>
+  class url_accessibility_tester : IDisposable {
+    http_listener_wrapper _listener;
+    readonly TimeSpan _response_waiting_timeout;
+
+    public url_accessibility_tester(string registration_url) {
+      _listener = new http_listener_wrapper(registration_url,true);
+      _response_waiting_timeout = TimeSpan.FromSeconds(5);
+    }
+
+    public void test(string access_url) {
+      string body = "ping";
+      send_request(access_url,body);
+      // Waits at most 5 seconds for the listener to receive the request.
+      if(!_listener.wait_response(_response_waiting_timeout))
+        throw new TimeoutException();
+      if(_listener.last_received_body != body) throw new ApplicationException("Response does not match the test request.");
+    }
+
+    void send_request(string access_url, string body) {
+      HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(access_url);
+      request.Method = "POST";
+      request.ContentType = "text/html; charset=utf-8";
+      request.KeepAlive = false;
+      var data = Encoding.UTF8.GetBytes(body);
+      request.ContentLength = data.Length;
+      using (Stream s = request.GetRequestStream()) {
+        s.Write(data,0,data.Length);
+        s.Close();
+      }
+    }
+
+    /// <summary>
+    /// Safe to call twice; the listener is cleared after the first dispose.
+    /// </summary>
+    public void Dispose() {
+      if(_listener==null) return;
+
+      _listener.Dispose();
+      _listener = null;
+    }
+  }
+}

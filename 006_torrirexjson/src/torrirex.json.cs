@@ -336,7 +336,7 @@ public class serializer
     string input_converted = null != _datetime_patcher
       ? _datetime_patcher.patch(input)
       : input;
-    System.Reflection.MethodInfo deserialize = _type.GetMethod("Deserialize");
+    System.Reflection.MethodInfo deserialize = _type.GetMethod("Deserialize", new Type[] { typeof(string) });
     System.Reflection.MethodInfo deserialize_gen = deserialize.MakeGenericMethod(new Type[] { typeof(T) });
     return (T)deserialize_gen.Invoke(_impl, new object[] { input_converted });
   }

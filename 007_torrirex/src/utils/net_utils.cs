@@ -9,7 +9,7 @@ namespace torrirex.utils
     public class net_utils
     {
         /// <summary>
-        /// Appends the domain unless it is empty or the placeholder "localdomain", so a host with
+        /// Appends the domain unless it is empty or a placeholder ("localdomain", "(none)"), so a host with
         /// no real domain keeps its short name.
         /// </summary>
         public static string fqdn()
@@ -17,7 +17,8 @@ namespace torrirex.utils
             IPGlobalProperties ip_global_properties = IPGlobalProperties.GetIPGlobalProperties();
             string host_name = ip_global_properties.HostName;
             if (!string.IsNullOrEmpty(ip_global_properties.DomainName)
-            && ip_global_properties.DomainName != "localdomain")
+            && ip_global_properties.DomainName != "localdomain"
+            && ip_global_properties.DomainName != "(none)")
             {
                 host_name += '.' + ip_global_properties.DomainName;
             }
@@ -129,6 +130,11 @@ namespace torrirex.utils
         {
             return resolve_address(name_or_ip) != null;
         }
+
+        /// <summary>
+        /// get_aliases() as it was when the class was first used.
+        /// </summary>
+        public static readonly string[] aliases = get_aliases();
 
         /// <summary>
         /// Returns null instead of throwing on any lookup failure.

@@ -105,7 +105,13 @@ namespace torrirex.logging
         /// <summary>
         ///     Debug.
         /// </summary>
-        Debug
+        Debug,
+
+
+        /// <summary>
+        ///     Fatal: logged whatever the trace flags say.
+        /// </summary>
+        Fatal
     }
   
     /// <summary>

@@ -91,7 +91,8 @@ namespace torrirex.utils
 
         public static temp_file get_temp_file()
         {
-            string folder = (string)untyped_object.get_static_data(typeof(HttpRuntime), "AspInstallDirectoryInternal");
+            // Mono's HttpRuntime has no ASP.NET install folder: the temporary folder stands in for it.
+            string folder = (string)untyped_object.get_static_data(typeof(HttpRuntime), "AspInstallDirectoryInternal") ?? Path.GetTempPath();
             folder = Path.Combine(folder, "Temporary ASP.NET Files");
             folder = Path.Combine(folder, Path.GetRandomFileName());
             return new temp_file(folder);

@@ -72,7 +72,7 @@ namespace torrirex.utils
     {
       // The culture's format is cloned before the digit count is set, so the shared context
       // culture stays unchanged. d sets the number of decimal places: 2 formats 3.456 as "3.46".
-      System.Globalization.NumberFormatInfo currency_cloned = (System.Globalization.NumberFormatInfo)torrirex.localization_common.context_culture.NumberFormat.Clone();
+      System.Globalization.NumberFormatInfo currency_cloned = (System.Globalization.NumberFormatInfo)torrirex.utils.localization_common.context_culture.NumberFormat.Clone();
       currency_cloned.NumberDecimalDigits = d;
       return v.ToString("F", currency_cloned);
     }

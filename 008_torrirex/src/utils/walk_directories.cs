@@ -17,7 +17,7 @@ namespace torrirex.utils
             visitor(root, directories, files);
             foreach (string dir in directories)
             {
-                walk(Path.Combine(root, dir), visitor);
+                walk(dir, visitor);
             }
         }
     }

@@ -36,7 +36,7 @@ namespace torrirex.utils.legacy_encrypting
 
         public string as_encoded_text(string a_user_name)
         {
-            return as_encoded_text("$", a_user_name);
+            return as_encoded_text(a_user_name, "$");
         }
 
         public string as_encoded_text(string a_user_name, string sig)

@@ -182,9 +182,13 @@ namespace torrirex.install.helper.bll
         thread.Start();
 
         string request_body = "ping";
-        send_request(access_url, request_body);
+        HttpWebRequest request = send_request(access_url, request_body);
 
-        if (!thread.Join(thread_waiting_timeout))
+        bool joined = thread.Join(thread_waiting_timeout);
+        // No response ever comes, so the request is aborted to give its connection back; a
+        // process has only two to a host.
+        request.Abort();
+        if (!joined)
         {
           thread.Abort();
           throw new TimeoutException();
@@ -198,7 +202,7 @@ namespace torrirex.install.helper.bll
       }
     }
 
-    private static void send_request(string access_url, string body)
+    private static HttpWebRequest send_request(string access_url, string body)
     {
       HttpWebRequest request = (HttpWebRequest)WebRequest.Create(access_url);
 
@@ -212,7 +216,7 @@ namespace torrirex.install.helper.bll
         requestStream.Write(bytes, 0, bytes.Length);
         requestStream.Close();
       }
-
+      return request;
     }
 
     /// <summary>

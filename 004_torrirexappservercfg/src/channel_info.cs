@@ -52,7 +52,7 @@ namespace torrirex.appserver.cfg
         {
             // -1 marks "not set"; channel_config maps it to the default.
             get { return _storage.get_root_key_value(@"Statistics Period", -1); }
-            set { _storage.set_root_key_value(@"Statistics Period", value); }
+            set { _storage.set_root_key_value(@"Statistics Period", (int)value); }
         }
 
         public string installation_id
@@ -88,7 +88,7 @@ namespace torrirex.appserver.cfg
         private Uri add_query_params(Uri addr)
         {
             var query_pars = _golinks.common_query_parameters();
-            query_pars += @"&" + _golinks.query_parameters(new golinks.application_version(){ app = @"appserver", platform = @"win", version = _appserver_config.build_version});
+            query_pars += @"&" + _golinks.query_parameters(new defs.golinks.application_version(){ app = @"appserver", platform = @"win", version = _appserver_config.build_version});
             UriBuilder ub = new UriBuilder(addr);
             ub.Query = query_pars;
             return ub.Uri;

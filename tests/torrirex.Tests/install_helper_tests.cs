@@ -31,7 +31,8 @@ namespace torrirex.tests
     public void access_reaches_the_listener()
     {
       string url = string.Format("http://localhost:{0}/t/", free_port());
-      url_tester.test_access_impl(url, url);
+      for (int i = 0; i < 3; ++i)
+        url_tester.test_access_impl(url, url);
       Assert.Null(url_tester.test_access_out_of_process(url, url));
     }
 

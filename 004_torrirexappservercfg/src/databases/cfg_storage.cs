@@ -79,7 +79,7 @@ namespace torrirex.appserver.cfg.databases
             var names = db_link_names();
             // Renaming to a name that differs only in case is allowed because the names compare
             // equal; keeping the same name is also allowed.
-            if (contains(names, link.name) && old_link != link.name)
+            if (contains(names, link.name) && string.Compare(old_link, link.name, true) != 0)
                 throw new System.Exception(string.Format("Database '{0}' is already attached.", link.name));
             // The old key is deleted before the new one is written, so if create fails the old
             // link is already gone.

@@ -70,14 +70,14 @@ public class certificate_info : licensing_info, licensing_info_base
         this.status = status;
         try
         {
-            var js = new jsobj(certificate.values);
+            var js = new jsobj(certificate.values, "");
             customer_name = js.get("customer name", "");
             contact_first_name = js.get("customer first name", "");
             contact_last_name = js.get("customer last name", "");
             contact_email = js.get("customer email", "");
             certificate_title = js.get("certificate title", "");
             certificate_description = js.get("certificate description", "");
-            _messages = js.get<string[]>("messages", null) ?? new string[0];
+            _messages = js.get<string[]>("messages", (string[])null) ?? new string[0];
             // The expiry is computed from the installation date, which falls back to now when the
             // certificate has none.
             _expiration_date = get_expiration_date(js, installation_date, out _expiration_id, out _expiration_waiting_period);
@@ -90,7 +90,7 @@ public class certificate_info : licensing_info, licensing_info_base
             // Stored dates are consulted and written only for a certificate that is still ok and
             // has both an expiration id and an expiry date; an expired, invalid or unkeyed
             // certificate never changes them.
-            if (expiration_dates != null && this.status == certificate_status.ok && !string.IsNullOrEmpty(_expiration_id) && _expiration_date != null)
+            if (expiration_dates != null && this.status == certificate_status.valid && !string.IsNullOrEmpty(_expiration_id) && _expiration_date != null)
             {
                 var last_expiration_date = expiration_dates.read_expiration_date(_expiration_id);
                 if (last_expiration_date == null)
@@ -131,7 +131,7 @@ public class certificate_info : licensing_info, licensing_info_base
             }
             // Certificates up to current_version must carry "products"; newer versions may omit it
             // and get an empty list.
-            _products = version <= current_version ? js.get<string[]>("products") : js.get<string[]>("products", null) ?? new string[0];
+            _products = version <= current_version ? js.get<string[]>("products") : js.get<string[]>("products", (string[])null) ?? new string[0];
             product_edition = js.get<string>("product edition", "");
             licenses = get_licenses(js);
             _metrics = get_metrics(licenses);
@@ -184,7 +184,7 @@ public class certificate_info : licensing_info, licensing_info_base
     {
         // Same version rule as for products: "licenses" is required up to current_version and
         // optional above it.
-        var ljs = version <= current_version ? js.get<jsobj[]>("licenses") : js.get<jsobj[]>("licenses", null) ?? new jsobj[0];
+        var ljs = version <= current_version ? js.get<jsobj[]>("licenses") : js.get<jsobj[]>("licenses", (jsobj[])null) ?? new jsobj[0];
         List<license> licenses = new List<license>();
         foreach (var l in ljs)
         {
@@ -263,21 +263,21 @@ public class certificate_info : licensing_info, licensing_info_base
     /// </summary>
     public static string describe_status(certificate_status status)
     {
-        if (status == certificate_status.ok)
+        if (status == certificate_status.valid)
             return "";
-        if ((status & certificate_status.invalid) > 0)
+        if ((status & certificate_status.signature_problem) > 0)
             return "This is not a valid ObvaZo license certificate.";
-        if ((status & certificate_status.locked) > 0)
+        if ((status & certificate_status.customer_mismatch) > 0)
             return "This license certificate has been issued for another customer. Please contact ObvaZo at 555-0100 or support@vendor.example.";
-        if ((status & certificate_status.mismatch) > 0)
+        if ((status & certificate_status.product_line_mismatch) > 0)
             return "The current license certificate does not match the installed products. Please contact ObvaZo at 555-0100 or support@vendor.example.";
         if ((status & certificate_status.expired) > 0)
             return "This is an expired ObvaZo license certificate.";
         if ((status & certificate_status.not_ready) > 0)
             return "This certificate cannot be installed because the seven days have not passed yet since the last installed trial license certificate expired.";
-        if ((status & certificate_status.new_appserver) > 0)
+        if ((status & certificate_status.newer) > 0)
             return "This is a ObvaZo license certificate for a newer program version.";
-        if ((status & certificate_status.new_product) > 0)
+        if ((status & certificate_status.older) > 0)
             return "This is a ObvaZo license certificate for an older program version.";
         return "This is not a valid ObvaZo license certificate.";
     }

@@ -95,7 +95,6 @@ namespace torrirex.appserver.cfg.network {
         // body arrived.
         _last_received_event.Set();
 
-        _listener.Prefixes.Clear();
         _listener.Abort();
       }
       catch (Exception) {

@@ -19,14 +19,21 @@ namespace torrirex.appserver.cfg.network {
 
     public void test(string access_url) {
       string body = "ping";
-      send_request(access_url,body);
-      // Waits at most 5 seconds for the listener to receive the request.
-      if(!_listener.wait_response(_response_waiting_timeout))
-        throw new TimeoutException();
+      HttpWebRequest request = send_request(access_url,body);
+      try {
+        // Waits at most 5 seconds for the listener to receive the request.
+        if(!_listener.wait_response(_response_waiting_timeout))
+          throw new TimeoutException();
+      }
+      finally {
+        // No response ever comes, so the request is aborted to give its connection back; a
+        // process has only two to a host.
+        request.Abort();
+      }
       if(_listener.last_received_body != body) throw new ApplicationException("Response does not match the test request.");
     }
 
-    void send_request(string access_url, string body) {
+    HttpWebRequest send_request(string access_url, string body) {
       HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(access_url);
       request.Method = "POST";
       request.ContentType = "text/html; charset=utf-8";
@@ -37,6 +44,7 @@ namespace torrirex.appserver.cfg.network {
         s.Write(data,0,data.Length);
         s.Close();
       }
+      return request;
     }
 
     /// <summary>

@@ -70,7 +70,10 @@ namespace torrirex.appserver.cfg.sql
                 // The key is built from the machine and instance name, not the host, so config
                 // must carry the resolved machine name.
                 var sql_server_key = storage_record.make_key(config.machine_name ?? "", config.instance_name ?? "");
-                _storage.remove_token(sql_server_key, config.login);
+                // Tokens are named by the encrypted login, as encrypt_token writes them.
+                using (var encrypter = _encrypter_factory.create(String.Format("{0}:{1}",
+                    (config.machine_name ?? "").ToLower(), (config.instance_name ?? "").ToLower())))
+                    _storage.remove_token(sql_server_key, encrypter.encrypt(config.login));
             }
             catch
             {

@@ -255,7 +255,7 @@ namespace torrirex.appserver.cfg.licensing {
 			new Regex(@"BEGIN[^-]*(-+\s*)+", RegexOptions.Singleline | RegexOptions.Multiline);
 
 		private static readonly Regex end_rx =
-			new Regex(@"(-+\s*)+END", RegexOptions.Singleline | RegexOptions.Multiline);
+			new Regex(@"-[-\s]*END", RegexOptions.Singleline | RegexOptions.Multiline);
 
 		private static readonly Regex certificate_rx =
 			new Regex(@"([^*-]+)[*]([^*-]+)", RegexOptions.Singleline | RegexOptions.Multiline);

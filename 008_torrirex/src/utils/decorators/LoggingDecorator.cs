@@ -1,5 +1,5 @@
 using System;
-using Castle.Core.Interceptor;
+using Castle.DynamicProxy;
 using torrirex.decorators;
 using torrirex.utils.decorators;
 using torrirex.diagnostics;

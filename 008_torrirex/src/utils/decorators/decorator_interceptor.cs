@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Castle.Core.Interceptor;
+using Castle.DynamicProxy;
 using System.Reflection;
 
 

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-using Castle.Core.Interceptor;
+using Castle.DynamicProxy;
 
 using torrirex.Abstractions;
 using torrirex.logging;

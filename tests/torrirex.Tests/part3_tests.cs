@@ -64,6 +64,41 @@ namespace torrirex.tests
       Assert.Equal("err\n", error);
       Assert.Equal(0, system.exec("/bin/true", "", Path.GetTempPath()));
       Assert.Throws<TimeoutException>(() => system.exec("/bin/sleep", "5", null, TimeSpan.FromMilliseconds(200)));
+      for (int i = 0; i < 20; ++i)
+      {
+        var done = system.simple_execute("/bin/sh", "/", new[] { "-c", "echo one; echo two; echo bad >&2; exit 4" }, TimeSpan.FromSeconds(10));
+        Assert.True(done.exited);
+        Assert.Equal(4, done.exit_code);
+        Assert.Equal("one\ntwo", done.stdout);
+        Assert.Equal("bad", Assert.Throws<Exception>(() => system.check_throw(done, "/bin/sh", TimeSpan.FromSeconds(10))).Message);
+      }
+      var killed = system.simple_execute("/bin/sleep", "/", new[] { "5" }, TimeSpan.FromMilliseconds(200));
+      Assert.False(killed.exited);
+      Assert.Throws<TimeoutException>(() => system.check_throw(killed, "/bin/sleep", TimeSpan.FromMilliseconds(200)));
+      using (var reader = new process_reader(new StringReader("line 1\nline 2\n")))
+      {
+        reader.WaitForExit();
+        Assert.Equal("line 1\nline 2\n", reader.Output.Replace("\r\n", "\n"));
+      }
+    }
+
+    [Fact]
+    public void directories_are_copied_and_deleted_with_read_only_files()
+    {
+      string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(Path.Combine(src, "sub"));
+      File.WriteAllText(Path.Combine(src, "sub", "a.txt"), "a");
+      File.WriteAllText(Path.Combine(src, "b.log"), "b");
+      File.SetAttributes(Path.Combine(src, "b.log"), FileAttributes.ReadOnly);
+      string dst = src + "_copy";
+      system.copy_directory(src, dst, new[] { "*.txt" });
+      Assert.True(File.Exists(Path.Combine(dst, "sub", "a.txt")));
+      Assert.False(File.Exists(Path.Combine(dst, "b.log")));
+      system.delete_directory(src);
+      Assert.False(Directory.Exists(src));
+      system.delete_directory_if_exists(src);
+      system.delete_file(Path.Combine(dst, "sub", "a.txt"));
+      Assert.False(File.Exists(Path.Combine(dst, "sub", "a.txt")));
     }
 
     [Fact]

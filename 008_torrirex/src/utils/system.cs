@@ -263,6 +263,9 @@ namespace torrirex.utils
 
                     if (exited)
                     {
+                        // WaitForExit with a timeout does not wait for the asynchronous readers;
+                        // without one it does, so the output is complete.
+                        p.WaitForExit();
                         sub_logger.info("process {0} successed.", p.Id);
                         return new execution_result()
                         {

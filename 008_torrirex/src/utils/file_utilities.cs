@@ -35,10 +35,7 @@ namespace torrirex.utils
         /// </summary>
         public static void force_delete(string path)
         {
-            if (!File.Exists(path))
-                return;
-            File.SetAttributes(path, FileAttributes.Normal);
-            File.Delete(path);
+            system.delete_file(path);
         }
 
         public static string read_file_content(string path)

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text.RegularExpressions;
 
 namespace torrirex.utils
 {
@@ -31,8 +30,7 @@ namespace torrirex.utils
         /// </summary>
         public string read(string file_path)
         {
-            Match m = Regex.Match(File.ReadAllText(file_path), @"^\s*URL\s*=\s*(.*?)\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-            return m.Success ? m.Groups[1].Value : null;
+            return new torrirex.config_file.config_file(file_path).load()["InternetShortcut/URL"];
         }
     }
 

@@ -22,7 +22,8 @@ select @out as 'tag'";
 			var r = cmd.ExecuteReader();
 			try
 			{
-				return r != null && r.Read() ? (string)r[0] : "";
+				// No stored tag comes back as NULL, which reads as "".
+				return r != null && r.Read() ? (r[0] as string ?? "") : "";
 			}
 			finally
 			{

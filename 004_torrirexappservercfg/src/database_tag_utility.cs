@@ -39,7 +39,8 @@ namespace torrirex.appserver.cfg
 				catch (Exception)
 				{ }
 
-				string new_tag = database_tag.encode(sys_id.product_line);
+				// An empty product line is written as "workgroups", as check_tag reads it.
+				string new_tag = database_tag.encode(string.IsNullOrEmpty(sys_id.product_line) ? "workgroups" : sys_id.product_line);
 
 				bool success = io.write(new_tag);
 				io.log(string.Format("database tag changed. old: {0}. new: {1}", old_tag, new_tag));

@@ -248,7 +248,11 @@ public class formatter
   private void format_str()
   {
     append('"');
-    if (null != seek('"'))
+    // An escaped character, such as \", is copied as it is with its backslash.
+    char? c;
+    while ('\\' == (c = seek('"', '\\')))
+      append(pos + 2);
+    if (null != c)
       append('\"');
   }
   /// <summary>
@@ -355,12 +359,13 @@ public class serializer
     public string patch(string v)
     {
       // Group 3 is everything between "/Date" and the next slash, so "/Date(123)/" becomes
-      // "\/Date(123)\/", the escaped form the serializer reads as a date.
+      // "\/Date(123)\/", the escaped form the serializer reads as a date. A date already in
+      // that form is left as it is.
       string result = patch_rx.Replace(v, @"\/Date$3\/");
       return result;
     }
 
-    private static readonly Regex patch_rx = new Regex(@"(/Date()(.*?)()/)", RegexOptions.Multiline);
+    private static readonly Regex patch_rx = new Regex(@"(?<!\\)(/Date()(.*?)()/)", RegexOptions.Multiline);
   }
   private readonly object _impl;
   private readonly datetime_patcher _datetime_patcher;

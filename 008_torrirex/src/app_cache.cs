@@ -86,11 +86,17 @@ public class app_cache : application_cache_interface
     }
 
     /// <summary>
-    /// Does nothing; entries are only dropped on expiry, on dependency change or through remove.
+    /// Removes this cache's entries, those under its own key prefix.
     /// </summary>
     public void clear()
     {
-
+        string prefix = encode_key("");
+        var keys = new List<string>();
+        foreach (System.Collections.DictionaryEntry entry in cache)
+        {
+            if (entry.Key.ToString().StartsWith(prefix)) keys.Add(entry.Key.ToString());
+        }
+        foreach (string key in keys) cache.Remove(key);
     }
 
     public application_cache_interface add(string key, object value, int minutes)

@@ -25,9 +25,9 @@ namespace torrirex.appserver.cfg.licensing {
                 status = status | certificate_status.signature_problem;
             }
             // A customer check runs only when the system has a customer id other than empty or "0"
-            // and the certificate has one too.
+            // and the certificate has one too; on both sides empty or "0" means none.
             if (!(string.IsNullOrEmpty(_system_id.customer_id) || _system_id.customer_id == "0")
-                && !string.IsNullOrEmpty(cert.customer_id)
+                && !(string.IsNullOrEmpty(cert.customer_id) || cert.customer_id == "0")
                 && cert.customer_id != _system_id.customer_id) {
                 status = status | certificate_status.customer_mismatch;
             }

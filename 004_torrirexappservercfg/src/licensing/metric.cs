@@ -100,9 +100,7 @@ namespace torrirex.appserver.cfg.licensing
         public bool Equals(metric other)
         {
             if (object.ReferenceEquals(other, null)) return false;
-            // Only the amount is compared and id is ignored, so allowances for different features
-            // with equal amounts are equal.
-            return value == other.value;
+            return id == other.id && value == other.value;
         }
 
         public override bool Equals(object obj)
@@ -112,8 +110,7 @@ namespace torrirex.appserver.cfg.licensing
 
         public override int GetHashCode()
         {
-            // The hash uses the amount alone, to stay consistent with Equals.
-            return this.value.GetHashCode();
+            return (id ?? "").GetHashCode() ^ this.value.GetHashCode();
         }
         #endregion eq
     }

@@ -43,14 +43,14 @@ namespace torrirex.appserver.cfg.network {
         }
 
         /// <summary>
-        /// Copy constructor. https_public_root is not copied. A null http_binding or
-        /// http_public_root throws.
+        /// Copy constructor. A null http_binding or http_public_root throws.
         /// </summary>
         public network_config(network_config r) {
             _storage = r._storage;
             tcp_orb_port = r.tcp_orb_port;
             http_binding = new binding(r.http_binding);
             http_public_root = new Uri(r.http_public_root.ToString());
+            https_public_root = r.https_public_root;
         }
 
         private static Uri make_http_public_root(string scheme, int port, string path) {

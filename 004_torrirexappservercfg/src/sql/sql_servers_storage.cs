@@ -234,9 +234,13 @@ namespace torrirex.appserver.cfg.sql
 
         public bool find(reg_key_params where, string name)
         {
-            // Throws when the key is missing, because open() returning null is not checked here.
+            // A missing key holds no subkeys.
             using (registry_key home = where.open())
             {
+                if (home == null)
+                {
+                    return false;
+                }
                 foreach (var item in home.GetSubKeyNames())
                 {
                     if (String.Compare(item, name, true) == 0)

@@ -105,9 +105,7 @@ namespace torrirex.config_file
                     );
                 }
             }
-            // The writer is disposed here as well, so a caller's TextWriter is closed when this
-            // method returns.
-            using (writer)
+            // The writer stays open: it belongs to the caller.
             {
                 foreach (utils.pair rec in recs)
                 {

@@ -24,15 +24,16 @@ namespace torrirex.utils
 
             byte[] bytes = new byte[@byteSequence.Length];
 
-            // Disposing the buffered wrapper also disposes the underlying stream, so the caller's
-            // stream is closed after every call, whether or not a match is found.
-            using (BufferedStream sr = new BufferedStream(@stream, @byteSequence.Length))
+            long start = @stream.Position;
+            // The buffered wrapper is not disposed, since that would close the caller's stream;
+            // the caller's stream is set to the match, or back to where it was.
+            BufferedStream sr = new BufferedStream(@stream, @byteSequence.Length);
             {                
                 while (sr.Read(bytes, 0, @byteSequence.Length) == @byteSequence.Length)
                 {
                     // Position is already past the window, so subtracting the pattern length gives
                     // the offset of the match.
-                    if (SequenceEqual(@byteSequence, bytes)) return sr.Position - @byteSequence.Length;
+                    if (SequenceEqual(@byteSequence, bytes)) return @stream.Position = sr.Position - @byteSequence.Length;
                     // Rewinds so the next window starts at the longest tail of the current window
                     // that is also a prefix of the pattern. Example: pattern ABC, window BAB, tail
                     // "AB" matches, so the helper returns 1 and the stream steps back 2.
@@ -41,6 +42,7 @@ namespace torrirex.utils
                 }
             }
 
+            @stream.Position = start;
             return -1;
         }
 

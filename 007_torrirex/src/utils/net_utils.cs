@@ -31,6 +31,13 @@ namespace torrirex.utils
         /// </summary>
         private static void add_host_names(ICollection<string> names, string host_name)
         {
+            // An address is no host name: Mono's reverse lookup of an address with no name gives
+            // the address back.
+            IPAddress address;
+            if (IPAddress.TryParse(host_name, out address))
+            {
+                return;
+            }
             if (!names.Contains(host_name))
             {
                 names.Add(host_name);

@@ -14,14 +14,14 @@ namespace torrirex.logging
         {
             // Padding is depth times indent_size. For example, depth 2 with size 4 gives 8 spaces
             // before the text.
-            Console.WriteLine(formatter.format_message(logging_level, subsystem, message, indent_ * indent_size));
+            Console.WriteLine(formatter.format_message(logging_level, subsystem, message, indent_.Value * indent_size));
         }
 
         void IHandler.indent(int indent)
         {
-            indent_ += indent;
+            indent_.Value += indent;
             // Clamped at zero, so extra negative indents never produce negative padding.
-            if (indent_ < 0) indent_ = 0;
+            if (indent_.Value < 0) indent_.Value = 0;
         }
 
         int IHandler.indent_size
@@ -39,11 +39,9 @@ namespace torrirex.logging
         public logging_handler_formatter_interface formatter { get; set; }
 
         /// <summary>
-        /// ThreadStatic: each thread keeps its own depth, and all handler instances on that thread
-        /// share it.
+        /// Each handler keeps its own depth, one for each thread.
         /// </summary>
-        [ThreadStatic]
-        protected static int indent_;
+        protected readonly ThreadLocal<int> indent_ = new ThreadLocal<int>();
         protected int indent_size = 4;
         #region IDisposable Members
 

@@ -23,10 +23,10 @@ namespace torrirex.logging
         }
 
         void IHandler.indent(int indent) {
-            indent_ += indent;
+            indent_.Value += indent;
             // Clamp so an unbalanced outdent cannot produce a negative indentation.
-            if(0 > indent_) {
-                indent_ = 0;
+            if(0 > indent_.Value) {
+                indent_.Value = 0;
             }
         }
 
@@ -36,7 +36,7 @@ namespace torrirex.logging
         {
             // Formatted outside the lock; with indent_size 6 and depth 2 the message is indented
             // by 12.
-            String msg = formatter.format_message(loggingLevel, subsystem, message, indent_*indent_size); 
+            String msg = formatter.format_message(loggingLevel, subsystem, message, indent_.Value*indent_size); 
             
             lock(this) { 
                 try {
@@ -103,10 +103,9 @@ namespace torrirex.logging
         }
 
         /// <summary>
-        /// Thread-static, so each thread keeps its own nesting depth shared across all handler
-        /// instances; the initializer runs only on the first thread.
+        /// Each handler keeps its own nesting depth, one for each thread.
         /// </summary>
-        [ThreadStatic] protected static int indent_ = 0;
+        protected readonly ThreadLocal<int> indent_ = new ThreadLocal<int>();
         protected long max_size;
         protected string filename;
         protected int indent_size = 6;

@@ -72,7 +72,7 @@ namespace torrirex.logging
 
         public void set_traces(config_file.config_settings_interface dictionary)
         {
-            set_traces(dictionary, false);
+            set_traces(dictionary, true);
         }
 
         public void dump_traces()

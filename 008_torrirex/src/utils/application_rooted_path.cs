@@ -32,11 +32,12 @@ namespace torrirex.utils
 
         /// <summary>
         /// Path.GetDirectoryName may return backslashes; the constructor turns them back, so
-        /// "~/a/b.aspx" gives "~/a".
+        /// "~/a/b.aspx" gives "~/a", and a top-level "~/b.aspx" gives the root "~/".
         /// </summary>
         public application_rooted_path directory_name()
         {
-            return new application_rooted_path(Path.GetDirectoryName(value));
+            string directory = Path.GetDirectoryName(value);
+            return new application_rooted_path(directory == "~" ? "~/" : directory);
         }
 
         public string without_tilde()

@@ -26,7 +26,7 @@ namespace torrirex.utils
         }
 
         /// <summary>
-        /// attribute_type_name is not used, so this returns every attribute on the type, inherited
+        /// Returns the attributes on the type whose type name is attribute_type_name, inherited
         /// ones included.
         /// </summary>
         public static object[] find(Type object_type, string attribute_type_name)
@@ -35,7 +35,8 @@ namespace torrirex.utils
             var objects = object_type.GetCustomAttributes(true);
             foreach (var o in objects)
             {
-                list.Add(o);
+                if (o.GetType().Name == attribute_type_name)
+                    list.Add(o);
             }
             return list.ToArray();
         }

@@ -48,13 +48,15 @@ namespace torrirex.utils
 
         public static void register_converter(Type t,TypeConverter c)
         {
-            // Adding to the list itself is done outside the lock.
-            make_converter_list(t).Add(c);            
+            // Adding to the list itself is done outside the lock. Registered converters go before
+            // the default one, which stays last.
+            ArrayList list = make_converter_list(t);
+            list.Insert(list.Count - 1, c);
         }
 
         /// <summary>
         /// Double-checked lock: each type's list is created once and starts with the default
-        /// TypeDescriptor converter, so registered converters are tried after it.
+        /// TypeDescriptor converter; registered converters are put before it.
         /// </summary>
         private static ArrayList make_converter_list(Type t)
         {

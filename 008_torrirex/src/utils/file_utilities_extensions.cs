@@ -91,9 +91,11 @@ namespace torrirex.utils
 
         public static temp_file get_temp_file()
         {
-            // Mono's HttpRuntime has no ASP.NET install folder: the temporary folder stands in for it.
+            // Mono's HttpRuntime has no ASP.NET install folder: the temporary folder stands in for it,
+            // and its "Temporary ASP.NET Files" is made when missing.
             string folder = (string)untyped_object.get_static_data(typeof(HttpRuntime), "AspInstallDirectoryInternal") ?? Path.GetTempPath();
             folder = Path.Combine(folder, "Temporary ASP.NET Files");
+            Directory.CreateDirectory(folder);
             folder = Path.Combine(folder, Path.GetRandomFileName());
             return new temp_file(folder);
         }

@@ -16,10 +16,10 @@ namespace torrirex.utils
     /// </summary>
     public override void Write(char value)
     {
-      if( indent )
+      if( indent && value != '\n' && value != '\r' )
       {
-        // The indent is written lazily at the first character of each line, so trailing newlines
-        // don't leave dangling spaces.
+        // The indent is written lazily at the first character of each line, so an empty line
+        // gets none and trailing newlines don't leave dangling spaces.
         w_.Write( "    " );
         indent = false;
       }

@@ -30,12 +30,10 @@ namespace torrirex.utils
 
         public static Enum set( Enum a1, Enum a2, bool value)
         {
-            // Returns a1 unchanged when is_set already matches value.
-            if(is_set(a1, a2) != value)
-            {
-                return togle(a1, a2);
-            }
-            return a1;
+            // Sets or clears every bit of a2; the result keeps a1's enum type.
+            Int32 c1 = ((System.IConvertible)a1).ToInt32(null);
+            Int32 c2 = ((System.IConvertible)a2).ToInt32(null);
+            return (Enum)Enum.ToObject(a1.GetType(), value ? c1 | c2 : c1 & ~c2);
         }
     }
 }

@@ -29,14 +29,14 @@ namespace torrirex.utils
         /// <returns>10^digits</returns>
         public static decimal Pow10Int(int digits)
         {
-            long res = 1;
+            decimal res = 1;
             if (digits > 0)
                 for (int i = 0; i < digits; i++)
                 {
                     res = res*10;
                 }
             else if (digits < 0)
-                for (int i = 0; i < digits; i++)
+                for (int i = 0; i > digits; i--)
                 {
                     res = res/10;
                 }

@@ -5,10 +5,6 @@ using torrirex.utils;
 
 namespace torrirex.utils
 {
-    /// <summary>
-    /// Lookups compare first by reference, so equal but separate objects, such as boxed numbers, do
-    /// not match.
-    /// </summary>
     [Serializable()]
     public class pair_collection : CollectionBase
     {
@@ -30,7 +26,7 @@ namespace torrirex.utils
         {
             foreach (pair p in this)
             {
-                if ((object)p.first == first)
+                if (object.Equals(p.first, first))
                     return p;
             }
 
@@ -41,7 +37,7 @@ namespace torrirex.utils
         {
             foreach (pair p in this)
             {
-                if ((object)p.first == first)
+                if (object.Equals(p.first, first))
                     return true;
             }
 

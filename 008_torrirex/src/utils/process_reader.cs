@@ -9,7 +9,7 @@ namespace torrirex.utils
         Thread thread;
         TextReader stream;
         TextWriter output;
-        bool _stopped;
+        volatile bool _stopped;
 
         /// <summary>
         /// Reading starts on its own thread as soon as the object is built.
@@ -36,7 +36,8 @@ namespace torrirex.utils
         private void ReadToEnd()
         {
             string s;
-            while ((s = stream.ReadLine()) != null)
+            // Ends at the end of the stream, or at the first line read after stop().
+            while (!_stopped && (s = stream.ReadLine()) != null)
             {
                 // StringWriter ends every line with Environment.NewLine, whatever the source used.
                 output.WriteLine(s);

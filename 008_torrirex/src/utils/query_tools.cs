@@ -318,9 +318,8 @@ namespace torrirex.utils
             paging_params pp = view_params.paging_params;
 
             DataTable t = input.Table.Clone();
-            // Copies rows for page_num counting from zero; rows are taken by view position,
-            // bounded by the table's row count rather than the view's.
-            for (int i = pp.page_num * pp.page_size; i < (pp.page_num + 1) * pp.page_size && i < input.Table.Rows.Count; i++)
+            // Copies rows for page_num counting from zero; rows are taken by view position.
+            for (int i = pp.page_num * pp.page_size; i < (pp.page_num + 1) * pp.page_size && i < input.Count; i++)
             {
                 t.ImportRow(input[i].Row);
             }

@@ -45,7 +45,8 @@ namespace torrirex.utils
                     first_time = false;
                 else
                     sb.Append(torrirex.utils.repr.comma);
-                var x = ((MemberExpression)item);
+                // A value-type field comes boxed, inside a Convert node.
+                var x = (MemberExpression)(item is UnaryExpression ? ((UnaryExpression)item).Operand : item);
                 string name = x.Member.Name;
                 sb.Append(name);
                 sb.Append(": ");

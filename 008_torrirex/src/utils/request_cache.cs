@@ -36,7 +36,7 @@ namespace torrirex.utils
             ensure_cache();
             with_cache(delegate(IDictionary cache)
                 {
-                    // Add throws on a duplicate key. Insert behaves the same because it calls add.
+                    // Add throws on a duplicate key; insert overwrites.
                     cache.Add(key, value);
                 });
             return this;
@@ -52,7 +52,12 @@ namespace torrirex.utils
 
         public cache_interface insert(string key, object value) 
         {
-            return add(key, value);
+            ensure_cache();
+            with_cache(delegate(IDictionary cache)
+                {
+                    cache[key] = value;
+                });
+            return this;
         }
 
         public void remove(string key)

@@ -85,7 +85,7 @@ namespace torrirex.utils
             
             if (res.TimedOut)
             {
-                throw new TimeoutException("Exception of {0} was trminated due timeout.");
+                throw new TimeoutException(string.Format("Exception of {0} was trminated due timeout.", p_info.FileName));
             }
 
             return res.ExitCode;
@@ -148,7 +148,8 @@ namespace torrirex.utils
         {
             foreach (string f in files)
             {
-                string full_file_name = Path.Combine(root, f);
+                // The names from walk_directories already start with the root.
+                string full_file_name = f;
                 File.SetAttributes(full_file_name, File.GetAttributes(full_file_name) & ~FileAttributes.ReadOnly);
             }
         }

@@ -405,6 +405,10 @@ namespace torrirex.utils
                 if (cur_info != null)
                 {
                     cur_data = details.retrieve(cur_data, cur_info);
+                    if (cur_data == null)
+                    {
+                        break;
+                    }
                 }
                 cur_info = details.find_member(cur_data, part,
                     MemberTypes.Field | MemberTypes.Property, k_all_access);
@@ -539,8 +543,7 @@ namespace torrirex.utils
 
         public bool Contains(KeyValuePair<string, object> item)
         {
-            // A null stored value makes Equals throw here.
-            return map_.ContainsKey(item.Key) && this[item.Key].Equals(item.Value);
+            return map_.ContainsKey(item.Key) && object.Equals(this[item.Key], item.Value);
         }
 
         public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
@@ -619,7 +622,7 @@ namespace torrirex.utils
         {
             get
             {
-                return wrap_if_need(members_[enumeratorPosition_].Name, this[members_[enumeratorPosition_].Name]);
+                return new KeyValuePair<string, object>(members_[enumeratorPosition_].Name, this[members_[enumeratorPosition_].Name]);
             }
         }
 
@@ -665,8 +668,7 @@ namespace torrirex.utils
 
         public void Reset()
         {
-            // Reset sets the position to 0, not -1, so the next MoveNext skips the first member.
-            enumeratorPosition_ = members_.Length > 0 ? 0 : -1;
+            enumeratorPosition_ = -1;
         }
 
         #endregion

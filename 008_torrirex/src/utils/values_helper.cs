@@ -676,9 +676,9 @@ namespace torrirex.utils
 
         public static decimal fulfill_decimal( decimal value, int precision, int scale, string name )
         {
-            // The value is always rounded to two places, whatever scale is passed. The range check
-            // then uses the given precision and scale.
-            decimal result = math.Round( value, 2 );
+            // The value is rounded to the given scale. The range check then uses the given
+            // precision and scale.
+            decimal result = math.Round( value, scale );
 
             assert_sql_decimal( result, precision, scale, name );
 
@@ -811,14 +811,13 @@ namespace torrirex.utils
                     tspan = (nullable_timespan)value;
                 }
 
-                // Up to 24 hours shows hours and minutes only. Past that, days come from TotalDays
-                // and are rounded by "{2:0}", while the hours part stays the remainder within the
-                // day.
+                // Under 24 hours shows hours and minutes only. From 24 hours on, whole days come
+                // first, then the hours left within the day.
                 return tspan.IsNull ? empty_text : String.Format(
-                    (tspan.as_timespan().TotalHours <= 24) ? "{0:0}h&nbsp;{1:00}m" : "{2:0}d&nbsp;{0:0}h&nbsp;{1:00}m",
+                    (tspan.as_timespan().TotalHours < 24) ? "{0:0}h&nbsp;{1:00}m" : "{2:0}d&nbsp;{0:0}h&nbsp;{1:00}m",
                     tspan.as_timespan().Hours,
                     tspan.as_timespan().Minutes,
-                    tspan.as_timespan().TotalDays);
+                    tspan.as_timespan().Days);
             }
             else if (datetime_string_formats.hours2hmhn == type)
             {

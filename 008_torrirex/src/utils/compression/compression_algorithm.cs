@@ -37,8 +37,8 @@ namespace torrirex.utils.compression
         internal override void compress(compression_source _file, compression_destination _dest)
         {
             // Disposing the output stream writes the gzip trailer, so all writing must finish
-            // inside the using block. By default it also closes the stream from _dest.
-            using (var compress_stream_ = new GZipOutputStream(_dest.get_stream()))
+            // inside the using block. The stream from _dest stays open: it is not owned.
+            using (var compress_stream_ = new GZipOutputStream(_dest.get_stream()) { IsStreamOwner = false })
             {
                 compress_(compress_stream_, _file, _dest);
             }
@@ -46,7 +46,7 @@ namespace torrirex.utils.compression
 
         internal override void decompress(compression_source source, compression_destination destination)
         {
-            using (var compress_stream_ = new GZipInputStream(source.get_stream()))
+            using (var compress_stream_ = new GZipInputStream(source.get_stream()) { IsStreamOwner = false })
             {
                 decompress_(compress_stream_, source, destination);
             }
@@ -60,7 +60,7 @@ namespace torrirex.utils.compression
         {
             // Disposing the output stream finishes the bzip2 data. Nothing may be written after
             // the using block.
-            using (var compress_stream_ = new BZip2OutputStream(_dest.get_stream()))
+            using (var compress_stream_ = new BZip2OutputStream(_dest.get_stream()) { IsStreamOwner = false })
             {
                 compress_(compress_stream_, _file, _dest);
             }
@@ -68,7 +68,7 @@ namespace torrirex.utils.compression
 
         internal override void decompress(compression_source source, compression_destination destination)
         {
-            using (var compress_stream_ = new BZip2InputStream(source.get_stream()))
+            using (var compress_stream_ = new BZip2InputStream(source.get_stream()) { IsStreamOwner = false })
             {
                 decompress_(compress_stream_, source, destination);
             }

@@ -16,8 +16,7 @@ namespace torrirex.utils.compression
     }
 
     /// <summary>
-    /// Where the result goes. The compressing stream closes the destination's stream; the result
-    /// is still there after that.
+    /// Where the result goes. The compressing stream leaves the destination's stream open.
     /// </summary>
     public abstract class compression_destination
     {

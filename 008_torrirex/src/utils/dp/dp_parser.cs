@@ -107,6 +107,7 @@ namespace torrirex.utils.dp
                         }
                     }
                 }
+                Array.Resize(ref strings, k);
                 return array_str(strings, "{", "}", format, level);
             } else if (o is key_value_collection)
             {
@@ -262,12 +263,12 @@ namespace torrirex.utils.dp
         }
 
         /// <summary>
-        /// INullable covers the SqlTypes values. Decimal is not primitive, so it takes the untyped
-        /// branch.
+        /// INullable covers the SqlTypes values. Decimal is not primitive, so it is named here.
         /// </summary>
         private static bool is_simple(object o)
         {
             return o.GetType().IsPrimitive
+                || o is decimal
                 || o is string
                 || o is DateTime
                 || o is TimeSpan

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using torrirex.logging;
 using torrirex.config_file;
+using torrirex.utils.mimetypes;
 
 namespace torrirex.utils.mail
 {
@@ -191,8 +192,8 @@ namespace torrirex.utils.mail
             // The path is mapped to a physical file. ReadAllBytes throws if that file is missing.
             var mapped_path = _path_mapper.map_path(path);
             res.data = File.ReadAllBytes(mapped_path);
-            // Every embedded image is labelled image/png, whatever the file contains.
-            res.type = "image/png";
+            // The type comes from the file's name, or else from its first bytes.
+            res.type = (mime_types.get_mime_type(mapped_path, res.data.to_sbyte_array()) ?? mime_types.default_mime_type).name;
             return res;
         }
     }

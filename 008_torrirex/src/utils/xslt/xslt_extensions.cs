@@ -164,9 +164,12 @@ namespace torrirex.utils.xslt
         else if (nodes[k] is XPathNodeIterator)
         {
           XPathNodeIterator i = (XPathNodeIterator) nodes[k];
-          // Moves the iterator forward, so the same iterator passed again sees its next node. If
-          // the node set is empty, Current is left at the context node.
-          i.MoveNext();
+          // Moves the iterator forward, so the same iterator passed again sees its next node. An
+          // empty node set is skipped.
+          if (!i.MoveNext())
+          {
+            continue;
+          }
           XPathNavigator nav = i.Current;
           switch (nav.NodeType)
           {

@@ -29,35 +29,27 @@ namespace Iesi.Collections
     /// <summary>
     /// The set operations return new sets and leave both operands as they are.
     /// </summary>
-    [Serializable]
     public class HybridSet : ISet
     {
         private readonly HybridDictionary items_ = new HybridDictionary();
 
-        public HybridSet() { }
-
-        public HybridSet(ICollection c)
-        {
-            AddAll(c);
-        }
-
         public ISet Union(ISet a)
         {
-            var res = new HybridSet(this);
+            var res = (HybridSet)Clone();
             res.AddAll(a);
             return res;
         }
 
         public ISet Intersect(ISet a)
         {
-            var res = new HybridSet(this);
+            var res = (HybridSet)Clone();
             res.RetainAll(a);
             return res;
         }
 
         public ISet Minus(ISet a)
         {
-            var res = new HybridSet(this);
+            var res = (HybridSet)Clone();
             res.RemoveAll(a);
             return res;
         }
@@ -110,7 +102,7 @@ namespace Iesi.Collections
 
         public bool RetainAll(ICollection c)
         {
-            var keep = new HybridSet(c);
+            var keep = new ArrayList(c);
             bool changed = false;
             foreach (object o in new ArrayList(items_.Keys))
                 if (!keep.Contains(o))
@@ -125,6 +117,11 @@ namespace Iesi.Collections
         public object SyncRoot { get { return items_.SyncRoot; } }
         public bool IsSynchronized { get { return false; } }
         public IEnumerator GetEnumerator() { return items_.Keys.GetEnumerator(); }
-        public object Clone() { return new HybridSet(this); }
+        public object Clone()
+        {
+            var res = new HybridSet();
+            res.AddAll(this);
+            return res;
+        }
     }
 }

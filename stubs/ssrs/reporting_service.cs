@@ -9,7 +9,6 @@ namespace torrirex.install.helper.bll.ssrs
   public class Role
   {
     public string Name { get; set; }
-    public string Description { get; set; }
   }
 
   public class Policy

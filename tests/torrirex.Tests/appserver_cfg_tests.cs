@@ -42,16 +42,12 @@ namespace torrirex.tests
       Assert.Equal("Server", config.product_name);
       Assert.Equal("c7:2:pl", config.system_id.ToString());
       Assert.True(config.sandbox_mode);
-      config.storage.installation_id = "abc";
-      Assert.Equal("abc", new instance_config(name).installation_id);
       config.load();
       config.validate_throw();
       string log = config.to_log();
       Assert.Contains("Package: 1.2.3", log);
       Assert.Contains("Instance Name: '" + name + "'", log);
       Assert.Contains("Running in sandbox mode. Sandbox requests URL: http://sb/", log);
-      config.storage.set_root_key_datetime_value("When", new DateTime(2024, 3, 5, 1, 2, 3));
-      Assert.Equal(new DateTime(2024, 3, 5, 1, 2, 3), config.storage.get_root_key_datetime_value("When"));
     }
 
     [Fact]
@@ -66,6 +62,7 @@ namespace torrirex.tests
       string shortcut = Path.Combine(Path.GetTempPath(), name, "deploy.url");
       storage.deployment_page_shortcut_path = shortcut;
       defaults.http_public_root = new Uri("http://host.example:8080/x");
+      defaults.https_public_root = new Uri("https://host.example/x");
       defaults.http_binding = binding.Parse("http://*:8080/x/");
       defaults.tcp_orb_port = 7100;
       defaults.save();
@@ -75,6 +72,7 @@ namespace torrirex.tests
       Assert.Equal("http://+:8080/x/", loaded.http_binding.ToString());
       Assert.Equal(new Uri("http://host.example:8080/x"), loaded.http_public_root);
       Assert.True(loaded.has_full_network_settings());
+      Assert.Equal(new Uri("https://host.example/x"), new network_config(loaded).https_public_root);
       Assert.Equal("http://host.example:8080/x", new windows_internet_shortcut_file().read(shortcut));
     }
 

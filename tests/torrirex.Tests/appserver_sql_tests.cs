@@ -41,6 +41,7 @@ namespace torrirex.tests
       Assert.Equal("apppw", repo.lookup(alias, "Inst", "app").password);
       var request = new sql_server_configuration { host = unique("x"), instance_name = "" };
       Assert.Same(request, repo.lookup(request));
+      Assert.False(new sql_servers_storage().find(new reg_key_params(new windows_registry().LocalMachine, @"Software\" + unique("none")), "sql"));
     }
 
     [Fact]
@@ -94,6 +95,9 @@ namespace torrirex.tests
       var workgroups = database_tag_utility.check_tag(io, new system_id());
       Assert.True(workgroups.success && workgroups.tag_must_be_set);
       Assert.True(database_tag_utility.check_tag(new memory_tag_io(), new system_id()).success);
+      var untagged = new memory_tag_io { value = "" };
+      Assert.True(database_tag_utility.write_tag(untagged, new system_id()));
+      Assert.False(database_tag_utility.check_tag(untagged, new system_id()).tag_must_be_set);
       Assert.True(database_tag.create_from_plain("").empty);
     }
 

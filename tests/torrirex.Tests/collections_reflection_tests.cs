@@ -2,11 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
 using torrirex.utils;
+using torrirex.utils.interfaces;
 using torrirex.utils.model;
 using torrirex.utils.sequences;
 using Xunit;
@@ -33,6 +35,9 @@ namespace torrirex.tests
       Assert.Equal(3, set.Count);
       var pairs = new pair_collection { new pair("k", 1) };
       Assert.Equal(1, pairs.find_by_first("k").second);
+      pairs.Add(new pair(1, "one"));
+      Assert.Equal("one", pairs.find_by_first(1).second);
+      Assert.True(pairs.contains_first(new string('k', 1)));
       Assert.Equal(new object[] { 2, 4 }, new filter_seq(new[] { 1, 2, 3, 4 }, o => (int)o % 2 == 0).Cast<object>());
       var cache = new simple_cache();
       cache.add("k", 1);
@@ -57,11 +62,28 @@ namespace torrirex.tests
       Assert.Equal("select TOP 5 *", (string)query_tools.statement_with_top("select --TOP_FULL-- *", 5));
       Assert.False(query_tools.does_statement_support_sorting("select 1"));
       Assert.Equal("a=ASC&c=DESC", new orderby_collection { new orderby_item("a", order_direction.ASC), new orderby_item("c", order_direction.DESC) }.ToString());
+      var table = new DataTable();
+      table.Columns.Add("n", typeof(int));
+      for (int i = 0; i < 10; ++i)
+        table.Rows.Add(i);
+      var page = query_tools.manual_paging_(new DataView(table, "n >= 7", "", DataViewRowState.CurrentRows), new view_params { paging_params = new paging_params { page_num = 0, page_size = 5 } });
+      Assert.Equal(new[] { 7, 8, 9 }, page.Cast<DataRowView>().Select(r => (int)r["n"]));
     }
 
+    class view_params : view_parameters_interface
+    {
+      public orderby_collection sort_orders { get; set; }
+      public paging_params paging_params { get; set; }
+      public int current_page { get; set; }
+      public bool paging_enabled { get; set; }
+      public int max_lines { get { return 0; } }
+    }
+
+    [Description("d"), Serializable]
     class sample
     {
       public string name = "n";
+      public int number = 4;
       public int Version { get; set; }
       public sample child;
     }
@@ -80,6 +102,17 @@ namespace torrirex.tests
       Assert.Equal(3, o["Version"]);
       Assert.True(o.has("child.name"));
       Assert.False(o.has("nothing"));
+      Assert.True(new untyped_object(new sample()).has("child.name"));
+      Assert.True(new untyped_object(new sample()).Contains(new KeyValuePair<string, object>("child", null)));
+      var wrapped = new untyped_object(new { n = 1, child = new sample() }, true);
+      var keys = wrapped.Select(p => p.Key).ToList();
+      wrapped.Reset();
+      Assert.True(wrapped.MoveNext());
+      Assert.Equal(keys[0], wrapped.Current.Key);
+      wrapped.Reset();
+      Assert.IsType<sample>(((untyped_object)wrapped.ToDictionary(p => p.Key, p => p.Value)["child"]).inner_obj);
+      Assert.Equal(new[] { "DescriptionAttribute" }, attributes_helper.find(typeof(sample), "DescriptionAttribute").Select(a => a.GetType().Name));
+      Assert.Equal("‹number: 4›", new sample().repr(x => new object[] { x.number }));
       var dict = object_2_dictionary_registry.Convert(new { a = 1, b = "x" });
       Assert.Equal(1, dict["a"]);
       Assert.Equal("x", dict["b"]);
@@ -99,11 +132,13 @@ namespace torrirex.tests
       verify.that(true, "never");
       Assert.True(masks.is_set(FileAttributes.Hidden | FileAttributes.System, FileAttributes.System));
       Assert.Equal(FileAttributes.Hidden, masks.set(FileAttributes.Hidden | FileAttributes.System, FileAttributes.System, false));
+      Assert.Equal(FileAttributes.System, masks.set(FileAttributes.Hidden | FileAttributes.System, FileAttributes.ReadOnly | FileAttributes.Hidden, false));
+      Assert.Equal(FileAttributes.ReadOnly | FileAttributes.Hidden | FileAttributes.System, masks.set(FileAttributes.Hidden | FileAttributes.System, FileAttributes.ReadOnly | FileAttributes.Hidden, true));
       var text = new StringWriter();
       var prefixed = new prefixed_writer(text, "> ");
       prefixed.Write("a\nb\n");
-      new indented_stream_writer(text).Write("c\nd");
-      Assert.Equal("> a\n> b\n    c\n    d", text.ToString());
+      new indented_stream_writer(text).Write("c\n\nd\n\n");
+      Assert.Equal("> a\n> b\n    c\n\n    d\n\n", text.ToString());
       var list = new List<int> { 1 };
       list.add_not_null(2);
       list.add_all(3, 4);
@@ -117,6 +152,9 @@ namespace torrirex.tests
       Assert.Equal("<a><b>x</b></a>", xml.ToString());
       var stream = new MemoryStream(Encoding.ASCII.GetBytes("xxabcxx"));
       Assert.Equal(2, base_stream_extensions.FindPosition(stream, Encoding.ASCII.GetBytes("abc")));
+      Assert.Equal(2, stream.Position);
+      Assert.Equal(-1, base_stream_extensions.FindPosition(stream, Encoding.ASCII.GetBytes("zz")));
+      Assert.Equal(2, stream.Position);
     }
   }
 }

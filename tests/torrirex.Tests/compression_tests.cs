@@ -18,12 +18,15 @@ namespace torrirex.tests
       byte[] data = Encoding.UTF8.GetBytes(text);
       var gz = new MemoryStream();
       compress.from_binary_stream(new MemoryStream(data)).to_binary_stream(gz);
+      Assert.True(gz.CanWrite);
       Assert.Equal(data, decompress.from_binary_array(gz.ToArray()).to_binary_array());
       string c1252 = compress.from_binary_array(data).to_code_1252_string();
       Assert.Equal(data, (byte[])decompress.from_code_1252_string(c1252));
       var output = new MemoryStream();
-      decompress.from_binary_stream(new MemoryStream(compress.from_binary_array(data).using_bzip2().to_binary_array())).using_bzip2().to_binary_stream(output);
+      var packed = new MemoryStream(compress.from_binary_array(data).using_bzip2().to_binary_array());
+      decompress.from_binary_stream(packed).using_bzip2().to_binary_stream(output);
       Assert.Equal(data, output.ToArray());
+      Assert.True(packed.CanRead && output.CanWrite);
     }
 
     [Fact]

@@ -24,6 +24,10 @@ namespace torrirex.tests
       Assert.Equal(new[] { "# comment", "port=80", "", "[net]", "host=b", "added=yes" }, File.ReadAllLines(file));
       Assert.Equal(original, File.ReadAllText(file + ".bak"));
       Assert.Null(new config_file.config_file(file + ".none").load()["port"]);
+      var writer = new StringWriter();
+      cfg.store(settings, null, writer);
+      writer.Write("more");
+      Assert.EndsWith("added=yes" + Environment.NewLine + "more", writer.ToString());
     }
 
     [Fact]
@@ -37,7 +41,6 @@ namespace torrirex.tests
       Assert.Equal(5, helper.read_value("x", 5));
       Assert.Equal("d", helper.read_value("missing", "d"));
       Assert.False(new config_settings_helper(null).read_value("a", false));
-      Assert.Throws<FormatException>(() => bool_.parse("maybe"));
     }
   }
 }

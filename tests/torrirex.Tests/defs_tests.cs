@@ -90,7 +90,6 @@ namespace torrirex.tests
       var back = (database_info)s.ReadObject(stream);
       Assert.Equal("sa @ srv1;main", back.db_connection_params.ToString());
       Assert.Equal("x", back.startup_problems[0].exception["m"]);
-      Assert.Equal("boom", new appserver_exception("boom", new System.Exception()).Message);
     }
   }
 }

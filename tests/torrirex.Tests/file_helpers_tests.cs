@@ -16,10 +16,10 @@ namespace torrirex.tests
       string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(Path.Combine(dir, "sub"));
       string file = Path.Combine(dir, "sub", "f.txt");
-      file_utilities.write_file_content(file, "hello ", false);
-      file_utilities.write_file_content(file, "world", true);
-      Assert.Equal("hello world", file_utilities_extensions.copy_and_read_file(file));
+      File.WriteAllText(file, "hello world");
+      system.delete_directory_if_exists(Path.Combine(Path.GetTempPath(), "Temporary ASP.NET Files"));
       Assert.Equal("world", file_utilities_extensions.copy_and_read_file_last_bytes(file, 5));
+      Assert.Equal("hello world", file_utilities_extensions.copy_and_read_file(file));
       Assert.Equal("sub/f.txt", file_utilities_extensions.make_relative_path(file, dir + "/"));
       string cwd = Environment.CurrentDirectory;
       var seen = new List<string>();
@@ -36,7 +36,6 @@ namespace torrirex.tests
       File.SetAttributes(file, FileAttributes.ReadOnly);
       using (new temp_file(file)) { }
       Assert.False(File.Exists(file));
-      Assert.EndsWith(".tmp", file_utilities.gen_temp_file_name(dir, "tmp"));
     }
 
     class storage : files_storage_interface

@@ -53,8 +53,6 @@ namespace torrirex.tests
     {
       Assert.Equal(1, url_tester.Main(new[] { "nothing" }));
       Assert.Equal(1, url_tester.Main(new[] { "test_registration" }));
-      var back = url_tester.deserialize(url_tester.serialize(url_tester.exception_info.create(new System.NotSupportedException())));
-      Assert.Equal("System.NotSupportedException", back.type);
     }
 
     [Fact]

@@ -32,6 +32,9 @@ namespace torrirex.tests
     {
       var d = new serializer(true).deserialize<DateTime>("\"/Date(86400000)/\"");
       Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), d.ToUniversalTime());
+      var when = new DateTime(2024, 3, 5, 0, 0, 0, DateTimeKind.Utc);
+      var back = (IDictionary<string, object>)new serializer(true).deserialize_object(new serializer().serialize(new { when }));
+      Assert.Equal(when, ((DateTime)back["when"]).ToUniversalTime());
     }
 
     private static jsobj parse(string text)
@@ -69,6 +72,9 @@ namespace torrirex.tests
       string text = new formatter("{\"a\":[1,2],\"b\":{\"c\":\"x,y\"}}").ToString();
       string nl = Environment.NewLine;
       Assert.Equal("{\"a\":" + nl + " [1," + nl + "  2" + nl + " ]," + nl + " \"b\":" + nl + " {\"c\":\"x,y\"" + nl + " }" + nl + "}", text);
+      var s = new serializer();
+      var back = (IDictionary<string, object>)s.deserialize_object(new formatter(s.serialize(new { t = "15\" screen, {new}" })).ToString());
+      Assert.Equal("15\" screen, {new}", back["t"]);
     }
   }
 }

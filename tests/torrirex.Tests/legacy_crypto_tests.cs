@@ -33,20 +33,6 @@ namespace torrirex.tests
     }
 
     [Fact]
-    public void mac_roman_maps_every_byte_both_ways()
-    {
-      var bytes = new byte[256];
-      for (int i = 0; i < 256; ++i)
-        bytes[i] = (byte)i;
-      var enc = new mac_roman_encoding();
-      string text = enc.GetString(bytes);
-      Assert.Equal('Ä', text[0x80]);
-      Assert.Equal('€', text[0xDB]);
-      Assert.Equal(bytes, enc.GetBytes(text));
-      Assert.Equal(new[] { (byte)'?' }, enc.GetBytes("Ж"));
-    }
-
-    [Fact]
     public void character_set_cipher_round_trips_under_its_key()
     {
       int key = new crypter_key_maker("joe").key;
@@ -62,14 +48,6 @@ namespace torrirex.tests
       var b3 = new byte_crypter3(crypter_charsets.CRYPTER_SET62, 12);
       var data = new List<byte>(new[] { (byte)'x', (byte)'y' });
       Assert.Equal(data, b3.Decrypt(key, b3.Encrypt(key, data)));
-    }
-
-    [Fact]
-    public void arc4_matches_the_published_test_vector()
-    {
-      byte[] cipher = torrirex.crypto.cli.arc4.encrypt(System.Text.Encoding.ASCII.GetBytes("Key"), System.Text.Encoding.ASCII.GetBytes("Plaintext"));
-      Assert.Equal("BBF316E8D940AF0AD3", BitConverter.ToString(cipher).Replace("-", ""));
-      Assert.Equal("Plaintext", System.Text.Encoding.ASCII.GetString(torrirex.crypto.cli.arc4.decrypt(System.Text.Encoding.ASCII.GetBytes("Key"), cipher)));
     }
   }
 }

@@ -57,6 +57,9 @@ namespace torrirex.tests
         verifier.validate(new certificate(values("c9", "other", 164, null), signer)));
       Assert.Equal(certificate_status.signature_problem | certificate_status.older,
         new certificate_verifier(new system_id(), other_key).validate(new certificate(values("c9", "x", 150, null), signer)));
+      var no_customer = values("c7", "pl", 163, null);
+      no_customer.Remove("customer id");
+      Assert.Equal(certificate_status.signature_problem, verifier.validate(new certificate(no_customer, signer)));
       var expired = new certificate_info(new certificate(values("c7", "pl", 163, DateTime.Now.AddDays(-1)), signer), certificate_status.signature_problem, null, new registry_storage(new windows_registry(), ""));
       Assert.Equal(certificate_status.signature_problem | certificate_status.expired, expired.status);
       Assert.Equal("This is not a valid ObvaZo license certificate.", expired.status_description);
@@ -68,13 +71,14 @@ namespace torrirex.tests
     [Fact]
     public void metrics_are_merged_across_licences()
     {
-      var info = new certificate_info(new certificate(values("c7", "pl", 163, null), signer), certificate_status.valid, null, new registry_storage(new windows_registry(), ""));
+      var info = new certificate_info(new certificate(values("c7", "pl", 163, null), signer), certificate_status.signature_problem, null, new registry_storage(new windows_registry(), ""));
       Assert.Equal(metric.unlimited, info.metrics["vt connections"]);
       Assert.Equal(3, info.metrics["dto"]);
       Assert.Equal(new[] { "a", "b" }, info.products);
       Assert.Equal("Acme", info.customer_name);
       Assert.Equal(metric.infinite, metric.parse("x", "infinite").value);
       Assert.Throws<FormatException>(() => metric.parse("x", "Unlimited"));
+      Assert.NotEqual(new metric(metric.vt_connections, 5), new metric(metric.dto, 5));
       Assert.Equal(new[] { "c" }, verify_utility.get_invalid_products(new[] { "A", "b" }, new[] { "a", "c" }));
     }
 

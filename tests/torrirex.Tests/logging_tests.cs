@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using torrirex.config_file;
 using torrirex.logging;
 using torrirex.logging.extensions;
@@ -44,6 +45,8 @@ namespace torrirex.tests
       logger.log(LoggingLevel.Info, "other", "to other");
       logger.log(LoggingLevel.Fatal, "db", "fatal");
       Assert.Equal(new[] { "to net", "fatal" }, h.lines);
+      logger.set_traces(config_file.config_file.load(new StringReader("db=true")));
+      Assert.False(logger.need_logging(LoggingLevel.Info, "net"));
       logger.set_traces(config_file.config_file.load(new StringReader("All=yes")), true);
       Assert.True(logger.need_logging(LoggingLevel.Debug, "other"));
       Assert.False(logger.need_logging_exact("net"));
@@ -68,14 +71,17 @@ namespace torrirex.tests
       string file = Path.Combine(dir, "app.log");
       var logger = logger_with(logger_factory.make_file_output_handler(file, 60, 2), "All=true");
       logger.log(LoggingLevel.Info, "s", "first message");
+      var other = logger_with(new file_output_handler(Path.Combine(dir, "other.log"), true), "All=true");
       logger.indent(1);
       logger.log(LoggingLevel.Info, "s", "second");
+      other.log(LoggingLevel.Info, "s", "flat");
+      other.Dispose();
+      Assert.Equal("flat", File.ReadAllLines(Path.Combine(dir, "other.log")).Last());
       logger.indent(-1);
       logger.Dispose();
       string[] lines = File.ReadAllLines(file);
       Assert.EndsWith("  second", lines[lines.Length - 1]);
       Assert.Contains("first message", File.ReadAllText(Path.Combine(dir, "app.old.log")));
-      Assert.Equal("x", new file_output_formatter(true).format_message(LoggingLevel.Info, "s", "x", 0));
 
       string unique = Path.Combine(dir, "unique.log");
       var handler = (IHandler)new file_output_unique_handler("torrirex_tests", unique);

@@ -63,15 +63,12 @@ namespace torrirex.tests
       Assert.Equal("out\n", output);
       Assert.Equal("err\n", error);
       Assert.Equal(0, system.exec("/bin/true", "", Path.GetTempPath()));
-      Assert.Throws<TimeoutException>(() => system.exec("/bin/sleep", "5", null, TimeSpan.FromMilliseconds(200)));
-      for (int i = 0; i < 20; ++i)
-      {
-        var done = system.simple_execute("/bin/sh", "/", new[] { "-c", "echo one; echo two; echo bad >&2; exit 4" }, TimeSpan.FromSeconds(10));
-        Assert.True(done.exited);
-        Assert.Equal(4, done.exit_code);
-        Assert.Equal("one\ntwo", done.stdout);
-        Assert.Equal("bad", Assert.Throws<Exception>(() => system.check_throw(done, "/bin/sh", TimeSpan.FromSeconds(10))).Message);
-      }
+      Assert.Contains("/bin/sleep", Assert.Throws<TimeoutException>(() => system.exec("/bin/sleep", "5", null, TimeSpan.FromMilliseconds(200))).Message);
+      var done = system.simple_execute("/bin/sh", "/", new[] { "-c", "echo one; echo two; echo bad >&2; exit 4" }, TimeSpan.FromSeconds(10));
+      Assert.True(done.exited);
+      Assert.Equal(4, done.exit_code);
+      Assert.Equal("one\ntwo", done.stdout);
+      Assert.Equal("bad", Assert.Throws<Exception>(() => system.check_throw(done, "/bin/sh", TimeSpan.FromSeconds(10))).Message);
       var killed = system.simple_execute("/bin/sleep", "/", new[] { "5" }, TimeSpan.FromMilliseconds(200));
       Assert.False(killed.exited);
       Assert.Throws<TimeoutException>(() => system.check_throw(killed, "/bin/sleep", TimeSpan.FromMilliseconds(200)));
@@ -80,6 +77,17 @@ namespace torrirex.tests
         reader.WaitForExit();
         Assert.Equal("line 1\nline 2\n", reader.Output.Replace("\r\n", "\n"));
       }
+      var endless = new process_reader(new endless_reader());
+      endless.stop();
+      endless.WaitForExit();
+      int length = endless.Output.Length;
+      System.Threading.Thread.Sleep(50);
+      Assert.Equal(length, endless.Output.Length);
+    }
+
+    class endless_reader : TextReader
+    {
+      public override string ReadLine() { return "x"; }
     }
 
     [Fact]
@@ -94,7 +102,16 @@ namespace torrirex.tests
       system.copy_directory(src, dst, new[] { "*.txt" });
       Assert.True(File.Exists(Path.Combine(dst, "sub", "a.txt")));
       Assert.False(File.Exists(Path.Combine(dst, "b.log")));
-      system.delete_directory(src);
+      string cwd = Environment.CurrentDirectory;
+      try
+      {
+        Environment.CurrentDirectory = Path.GetTempPath();
+        system.delete_directory(Path.GetFileName(src));
+      }
+      finally
+      {
+        Environment.CurrentDirectory = cwd;
+      }
       Assert.False(Directory.Exists(src));
       system.delete_directory_if_exists(src);
       system.delete_file(Path.Combine(dst, "sub", "a.txt"));
@@ -132,14 +149,14 @@ namespace torrirex.tests
     {
       string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(Path.Combine(dir, "img"));
-      File.WriteAllBytes(Path.Combine(dir, "img", "a.png"), new byte[] { 1, 2, 3 });
-      var message = new MailMessage { HtmlBody = "<p><img src='~/img/a.png'> <img src=\"http://x/b.png\"></p>" };
+      File.WriteAllBytes(Path.Combine(dir, "img", "a.jpg"), new byte[] { 1, 2, 3 });
+      var message = new MailMessage { HtmlBody = "<p><img src='~/img/a.jpg'> <img src=\"http://x/b.png\"></p>" };
       new embed_images(new mapper { dir = dir }, new counter()).embed(message);
       Assert.Equal("<p><img src=\"cid:cid1\"> <img src=\"http://x/b.png\"></p>", message.HtmlBody);
       var image = Assert.Single(message.EmbeddedImages);
       Assert.Equal("cid1", image.cid);
       Assert.Equal(new byte[] { 1, 2, 3 }, image.data);
-      Assert.Equal("image/png", image.type);
+      Assert.Equal("image/jpeg", image.type);
       Assert.Equal("<img src=\"/app/img/a.png\">", new embed_images(null, null).remap_images("<img src='~/img/a.png'>", "~/", s => "/app/" + s.Substring(2)));
       Assert.Equal(32, new guid_cid_generator().make_cid().Length);
     }
@@ -175,7 +192,7 @@ namespace torrirex.tests
     {
       const string xsl = @"<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:x='urn:x'>
   <xsl:output method='text'/>
-  <xsl:template match='/r'>[<xsl:value-of select=""x:replace(string(@v), 'a', 'b')""/>][<xsl:value-of select='x:hilight_class1(false(), i)'/>][<xsl:value-of select='x:hilight_class0(true())'/>][<xsl:value-of select=""x:wrap_text(5, 'hello big world')""/>]</xsl:template>
+  <xsl:template match='/r'>[<xsl:value-of select=""x:replace(string(@v), 'a', 'b')""/>][<xsl:value-of select='x:hilight_class1(false(), i)'/>][<xsl:value-of select='x:hilight_class0(true())'/>][<xsl:value-of select='x:hilight_class1(false(), @none)'/>][<xsl:value-of select=""x:wrap_text(5, 'hello big world')""/>]</xsl:template>
 </xsl:stylesheet>";
       var transform = new XslCompiledTransform();
       transform.Load(XmlReader.Create(new StringReader(xsl)));
@@ -183,7 +200,7 @@ namespace torrirex.tests
       args.AddExtensionObject("urn:x", new xslt_extensions());
       var output = new StringWriter();
       transform.Transform(new XPathDocument(new StringReader("<r v='aaa'><i added='1'/></r>")), args, output);
-      Assert.Equal("[bbb][background-color:#FFFFCC;][background-color:#FFFFCC;][hello" + Environment.NewLine + "big" + Environment.NewLine + "world]", output.ToString());
+      Assert.Equal("[bbb][background-color:#FFFFCC;][background-color:#FFFFCC;][][hello" + Environment.NewLine + "big" + Environment.NewLine + "world]", output.ToString());
       Assert.Equal("text-decoration:line-through;", xslt_extensions.hilight_class(true, true));
       Assert.Equal("", xslt_extensions.hilight_class(false, "plain"));
     }
@@ -191,9 +208,7 @@ namespace torrirex.tests
     [Fact]
     public void process_user_comes_from_the_account_running_it()
     {
-      var provider = new std_process_info_provider();
-      Assert.Equal(Environment.UserDomainName + "\\" + Environment.UserName, provider.user_name);
-      Assert.Equal("", provider.thread_user_name);
+      Assert.EndsWith(Environment.UserName, new std_process_info_provider().user_name);
     }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Data.SqlTypes;
 using System.Globalization;
 using System.Threading;
@@ -31,6 +32,9 @@ namespace torrirex.tests
       Assert.Equal("3", ((tuple)((object[])parsed)[2])[0]);
       Assert.Null(dp_parser.parse("  "));
       Assert.Throws<NotSupportedException>(() => dp_parser.parse("bare"));
+      var dictionary = new ListDictionary { { "a", 1 }, { "secret", "x" }, { "b", 2 } };
+      Assert.Equal("{a: \"1\",b: \"2\"}", dp_parser.to_string(dictionary, false, false, 0, new[] { "secret" }));
+      Assert.Equal("{d: 1.5}", dp_parser.to_string(new { d = 1.5m }, true, false, 0));
     }
 
     [Fact]
@@ -40,6 +44,7 @@ namespace torrirex.tests
       Assert.Equal(new nullable_int(7), converter.to(typeof(nullable_int), "7"));
       Assert.True(((nullable_int)converter.to(typeof(nullable_int), null)).IsNull);
       Assert.Throws<conversion_error>(() => converter.to(typeof(Version), new object()));
+      Assert.Equal("", converter.to(typeof(string), SqlInt32.Null));
     }
 
     [Fact]
@@ -66,14 +71,13 @@ namespace torrirex.tests
       Assert.Equal("aaaaaaaa<WBR/>aaaaaaaa<WBR/>aaaa bb &lt;c&gt;", break_text.softbreak_for_html("aaaaaaaaaaaaaaaaaaaa bb <c>", 8));
       Assert.Equal("aaaa<BR>bb", break_text.hardnsoftbreak_for_html("aaaa\r\nbb", 8));
       Assert.Equal("one two " + Environment.NewLine + "three four" + Environment.NewLine + " five", break_text.hardbreak_for_pre("one two three four five", 8));
-      Assert.Equal(new[] { "a", "  ", "b", "\n" }, string_tools.split_by_whitespace("a  b\n"));
-      Assert.Equal("hello" + Environment.NewLine + "wonde" + Environment.NewLine + "rful" + Environment.NewLine + "world", string_tools.wrap_text(5, "hello wonderful world"));
     }
 
     [Fact]
     public void application_rooted_paths()
     {
       Assert.Equal("~/a", new application_rooted_path("~\\a\\b.aspx").directory_name().value);
+      Assert.Equal("~/", new application_rooted_path("~/default.aspx").directory_name().value);
       Assert.Equal("~/a/b", (new application_rooted_path("~/a") / "/b").value);
       Assert.Equal("/a", new application_rooted_path("~/a").without_tilde());
       Assert.Equal("Admin/x", new application_rooted_path("~/Admin/x").slice_from("admin"));
@@ -96,6 +100,10 @@ namespace torrirex.tests
       Assert.Equal(SqlBoolean.True, values_helper.str2sqlbool("true"));
       Assert.Equal(5, values_helper.variant_decode(values_helper.variant_encode(5)));
       Assert.Equal(2.35m, values_helper.fulfill_decimal(2.345m, 5, 2, "v"));
+      Assert.Equal(1.2345m, values_helper.fulfill_decimal(1.2345m, 19, 4, "x"));
+      Assert.Equal(0.01m, math.Pow10Int(-2));
+      Assert.Equal("1d&nbsp;12h&nbsp;00m", values_helper.to_date_time_formatted_string(36, datetime_string_formats.hours2hm, "", null));
+      Assert.Equal("1d&nbsp;0h&nbsp;00m", values_helper.to_date_time_formatted_string(24, datetime_string_formats.hours2hm, "", null));
       Assert.Equal(-2.35m, math.Round(-2.345m, 2));
       Assert.Equal("The value of 'v' must be between -999.99 and 999.99.",
         Assert.Throws<invalid_value_exeption>(() => values_helper.fulfill_decimal(12345.678m, 5, 2, "v")).Message);

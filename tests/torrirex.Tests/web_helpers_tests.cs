@@ -42,9 +42,12 @@ namespace torrirex.tests
         results.Add((string)cache["k"]);
         results.Add(string.Join(",", cache.get_all_keys()) + " " + cache.encode_key("k"));
         cache.remove("k");
-        results.Add(cache["k"] == null ? "removed" : "kept");
+        HttpContext.Current.Cache.Insert("other", 1);
+        cache.clear();
+        results.Add((cache["k"] == null ? "removed" : "kept") + " " + (cache["k2"] == null) + " " + (HttpContext.Current.Cache["other"] != null));
         var request_cache = new request_cache();
         request_cache.add("r", 1);
+        request_cache.insert("r", 2);
         results.Add(request_cache["r"].ToString());
         HttpContext.Current.add_timing("part");
         results.Add(HttpContext.Current.get_timings_report() ?? "no report");
@@ -97,8 +100,8 @@ namespace torrirex.tests
       Assert.Equal("v", r[0]);
       Assert.Contains("k2", r[1]);
       Assert.EndsWith(" db1" + app_cache.separator + "k", r[1]);
-      Assert.Equal("removed", r[2]);
-      Assert.Equal("1", r[3]);
+      Assert.Equal("removed True True", r[2]);
+      Assert.Equal("2", r[3]);
       Assert.Contains("Timings:", r[4]);
       Assert.Contains("part: ", r[4]);
       Assert.Equal("True 7", r[5]);

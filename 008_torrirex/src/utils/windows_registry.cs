@@ -61,8 +61,6 @@ namespace torrirex.utils
             path_ = path;
         }
 
-        public string path { get { return path_; } }
-
         public reg_key_params subkey(string name)
         {
             return new reg_key_params(root_, path_ + "\\" + name);

@@ -67,11 +67,6 @@ namespace torrirex.utils.mimetypes
         {
             return _magics.Any(m => m.matches(data));
         }
-
-        public override string ToString()
-        {
-            return name;
-        }
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace torrirex.utils
     }
     /// <summary>
     /// Only the single-char overload is overridden. TextWriter sends string writes through
-    /// Write(char), so every line gets the four-space prefix.
+    /// Write(char), so every line that is not empty gets the four-space prefix.
     /// </summary>
     public override void Write(char value)
     {

@@ -39,8 +39,7 @@ namespace torrirex.appserver.cfg
 				catch (Exception)
 				{ }
 
-				// An empty product line is written as "workgroups", as check_tag reads it.
-				string new_tag = database_tag.encode(string.IsNullOrEmpty(sys_id.product_line) ? "workgroups" : sys_id.product_line);
+				string new_tag = database_tag.encode(product_line_of(sys_id));
 
 				bool success = io.write(new_tag);
 				io.log(string.Format("database tag changed. old: {0}. new: {1}", old_tag, new_tag));
@@ -113,8 +112,15 @@ namespace torrirex.appserver.cfg
 
 		public static database_tag_check_result check_tag(database_tag tag, system_id sys_id)
 		{
-			var product_line = string.IsNullOrEmpty(sys_id.product_line) ? "workgroups" : sys_id.product_line;
-			return check_tag(tag, product_line);
+			return check_tag(tag, product_line_of(sys_id));
+		}
+
+		/// <summary>
+		/// An empty product line counts as "workgroups", both when the tag is written and when it is checked.
+		/// </summary>
+		private static string product_line_of(system_id sys_id)
+		{
+			return string.IsNullOrEmpty(sys_id.product_line) ? "workgroups" : sys_id.product_line;
 		}
 
 		private static database_tag_check_result check_tag(database_tag tag, string product_line)

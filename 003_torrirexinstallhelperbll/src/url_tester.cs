@@ -91,20 +91,22 @@ namespace torrirex.install.helper.bll
       psi.RedirectStandardInput = false;
       psi.UseShellExecute = false;
       psi.CreateNoWindow = true;
-      Process pr = Process.Start(psi);
-      // Reads output before waiting. Waiting first can deadlock once the child fills the pipe.
-      string output = pr.StandardOutput.ReadToEnd();
-      pr.WaitForExit();
-      switch (pr.ExitCode)
+      using (Process pr = Process.Start(psi))
       {
-        case (int)run_result.ok:
-          return null;
-        case (int)run_result.json_error:
-          return deserialize(output);
-        case (int)run_result.text_error:
-          return new exception_info(new Exception("Internal error", new Exception(output)));
-        default:
-          return null;
+        // Reads output before waiting. Waiting first can deadlock once the child fills the pipe.
+        string output = pr.StandardOutput.ReadToEnd();
+        pr.WaitForExit();
+        switch (pr.ExitCode)
+        {
+          case (int)run_result.ok:
+            return null;
+          case (int)run_result.json_error:
+            return deserialize(output);
+          case (int)run_result.text_error:
+            return new exception_info(new Exception("Internal error", new Exception(output)));
+          default:
+            return new exception_info(new Exception(string.Format("Exit code {0}", pr.ExitCode), new Exception(output)));
+        }
       }
     }
 

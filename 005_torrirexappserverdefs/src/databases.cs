@@ -6,12 +6,16 @@ using System.ServiceModel;
 namespace torrirex.appserver.defs
 {
     /// <summary>
-    /// Credentials and location used to connect to a hosted database.
+    /// Credentials and location used to connect to a hosted database. Only the server and the
+    /// database are in the data contract; the login and password stay on this side.
     /// </summary>
     [Serializable]
+    [DataContract]
     public struct db_connection_params
     {
+        [DataMember]
         public string server;
+        [DataMember]
         public string database;
         public string login;
         public string password;
@@ -237,7 +241,7 @@ namespace torrirex.appserver.defs
         public db_trait[] db_traits;
 
         /// <summary>
-        /// Included in the data contract, so the login and password travel with this object.
+        /// Only the server and the database travel with this object.
         /// </summary>
         [DataMember]
         public db_connection_params db_connection_params;

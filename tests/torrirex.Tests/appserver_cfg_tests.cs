@@ -101,6 +101,12 @@ namespace torrirex.tests
       string url = string.Format("http://localhost:{0}/r/", port);
       Assert.Null(url_tester.test_registration(url));
       Assert.Null(url_tester.test_access(url, url));
+      using ((IDisposable)Activator.CreateInstance(typeof(url_tester).Assembly.GetType("torrirex.appserver.cfg.network.http_listener_wrapper"), url, true))
+      {
+        var request = (HttpWebRequest)WebRequest.Create(url);
+        request.Timeout = 5000;
+        using (request.GetResponse()) { }
+      }
       var refused = url_tester.test_access(url, string.Format("http://localhost:{0}/r/", install_helper_tests.free_port()));
       Assert.NotNull(refused);
       var config = new network_config(storage_with(new_instance()));

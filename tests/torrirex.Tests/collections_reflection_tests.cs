@@ -86,6 +86,9 @@ namespace torrirex.tests
       public int number = 4;
       public int Version { get; set; }
       public sample child;
+      public static int count = 2;
+      public int hidden { private get; set; }
+      public int this[int i] { get { return i; } }
     }
 
     enum colour
@@ -102,6 +105,14 @@ namespace torrirex.tests
       Assert.Equal(3, o["Version"]);
       Assert.True(o.has("child.name"));
       Assert.False(o.has("nothing"));
+      Assert.False(o.TryGetValue("nothing", out _));
+      var statics = new untyped_object(typeof(sample));
+      Assert.Equal(new[] { "count" }, statics.Select(p => p.Key));
+      Assert.Equal(2, statics["count"]);
+      Assert.False(statics.has("nothing"));
+      var target = new sample();
+      untyped_object.set_(target, "v", "nothing.name", null);
+      Assert.Equal("n", target.name);
       Assert.True(new untyped_object(new sample()).has("child.name"));
       Assert.True(new untyped_object(new sample()).Contains(new KeyValuePair<string, object>("child", null)));
       var wrapped = new untyped_object(new { n = 1, child = new sample() }, true);
@@ -109,19 +120,22 @@ namespace torrirex.tests
       wrapped.Reset();
       Assert.True(wrapped.MoveNext());
       Assert.Equal(keys[0], wrapped.Current.Key);
-      wrapped.Reset();
+      Assert.Equal(keys, wrapped.Select(p => p.Key));
       Assert.IsType<sample>(((untyped_object)wrapped.ToDictionary(p => p.Key, p => p.Value)["child"]).inner_obj);
       Assert.Equal(new[] { "DescriptionAttribute" }, attributes_helper.find(typeof(sample), "DescriptionAttribute").Select(a => a.GetType().Name));
       Assert.Equal("‹number: 4›", new sample().repr(x => new object[] { x.number }));
+      Assert.Equal(new[] { "Version" }, object_2_dictionary_registry.Convert(new sample()).Keys);
       var dict = object_2_dictionary_registry.Convert(new { a = 1, b = "x" });
       Assert.Equal(1, dict["a"]);
       Assert.Equal("x", dict["b"]);
       Assert.Equal("Bright red", Enum<colour>.Description(colour.red));
       Assert.Equal("blue", Enum<colour>.Description(colour.blue));
+      Assert.Equal("7", Enum<colour>.Description((colour)7));
       Assert.True(attributes_helper.have(typeof(collections_reflection_tests).GetMethod("reflection_helpers_read_members_attributes_and_enums"), typeof(FactAttribute)));
       Assert.Equal("\"a\\\"b\"", repr.to_string("a\"b"));
       Assert.Equal("[ 1, null ]", repr.to_string(new ArrayList { 1, null }));
       Assert.Null(resource_reader.load_bytes(typeof(repr).Assembly, "no.such.resource"));
+      Assert.Contains("{", resource_reader.load_string_debug("xunit.runner.json", "xunit.runner.json"));
     }
 
     [Fact]

@@ -21,7 +21,7 @@ namespace torrirex.tests
       settings.remove("net/old");
       settings.add("added", "yes");
       cfg.store(settings);
-      Assert.Equal(new[] { "# comment", "port=80", "", "[net]", "host=b", "added=yes" }, File.ReadAllLines(file));
+      Assert.Equal(new[] { "# comment", "port=80", "", "added=yes", "[net]", "host=b" }, File.ReadAllLines(file));
       Assert.Equal(original, File.ReadAllText(file + ".bak"));
       Assert.Null(new config_file.config_file(file + ".none").load()["port"]);
       var writer = new StringWriter();

@@ -88,7 +88,8 @@ namespace torrirex.tests
       s.WriteObject(stream, info);
       stream.Position = 0;
       var back = (database_info)s.ReadObject(stream);
-      Assert.Equal("sa @ srv1;main", back.db_connection_params.ToString());
+      Assert.Equal(" @ srv1;main", back.db_connection_params.ToString());
+      Assert.Null(back.db_connection_params.password);
       Assert.Equal("x", back.startup_problems[0].exception["m"]);
     }
   }

@@ -18,6 +18,7 @@ namespace torrirex.tests
       Assert.Equal("pw", legacy_login.decrypt("user", short_one));
       Assert.Equal("a_long_pässword_123", legacy_login.decrypt("user", long_one));
       Assert.Equal("pw", legacy_login.decrypt("user", legacy_login.encrypt_for_db("user", "pw")));
+      Assert.Equal("abcdefghij", legacy_login.decrypt("user", legacy_login.encrypt_for_db("user", "abcdefghijkl")));
       Assert.Throws<xCryptError>(() => legacy_login.decrypt("other", short_one));
       Assert.Equal("", legacy_login.encrypt_for_login("user", ""));
     }

@@ -62,6 +62,11 @@ namespace torrirex.tests
       named.log(LoggingLevel.Info, "s", "x");
       Assert.Equal(new[] { "db: x" }, h.lines);
       Assert.Equal("sub".PadRight(40) + "     text", new console_output_formatter().format_message(LoggingLevel.Info, "sub", "text", 4));
+      var parser_type = typeof(torrirex.utils.logging.formatters.message_dom).Assembly.GetType("torrirex.utils.logging.formatters.message_parser");
+      var parser = Activator.CreateInstance(parser_type, '{', '}', ',');
+      var parsing = System.Threading.Tasks.Task.Run(() => (torrirex.utils.logging.formatters.message_dom)parser_type.GetMethod("parse", new[] { typeof(string) }).Invoke(parser, new object[] { "a}b{c,d}" }));
+      Assert.True(parsing.Wait(5000));
+      Assert.Equal(new object[] { "a", "}", "b" }, parsing.Result.items.Take(3));
     }
 
     [Fact]

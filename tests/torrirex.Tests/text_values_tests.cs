@@ -45,6 +45,7 @@ namespace torrirex.tests
       Assert.True(((nullable_int)converter.to(typeof(nullable_int), null)).IsNull);
       Assert.Throws<conversion_error>(() => converter.to(typeof(Version), new object()));
       Assert.Equal("", converter.to(typeof(string), SqlInt32.Null));
+      Assert.Null(converter.to(typeof(decimal?), SqlDecimal.Null));
     }
 
     [Fact]
@@ -58,6 +59,9 @@ namespace torrirex.tests
       Assert.Equal("Tuesday", datetime_utils.get_localized_day_string(day));
       Assert.Equal(new DateTime(2024, 3, 6, 14, 30, 0), time_utils.get_localized_time("2:30 PM next day", new nullable_datetime(day)));
       Assert.Equal("9:05 AM 2 days ago", time_utils.get_localized_string(new DateTime(2024, 3, 3, 9, 5, 0), new nullable_datetime(day)));
+      var designator_first = (CultureInfo)CultureInfo.GetCultureInfo("en-US").Clone();
+      designator_first.DateTimeFormat.ShortTimePattern = "tt h:mm";
+      Assert.Equal(new DateTime(2024, 3, 5, 15, 15, 0), time_utils.get_localized_time(designator_first, "PM 3:15", new nullable_datetime(day)));
       Assert.Equal(new TimeSpan(2, 3, 0, 0), timespan_utils.get_timespan("2d 3h"));
       Assert.Equal("2d3h", timespan_utils.get_localized_string(new TimeSpan(2, 3, 0, 0)));
       Assert.Throws<FormatException>(() => timespan_utils.get_timespan("2x"));

@@ -115,6 +115,7 @@ namespace torrirex.tests
       Assert.Equal("/a/page.aspx?x=1&y=it%27s", uri.value);
       Assert.True(uri.has_parameter("x"));
       Assert.Equal("/a/page.aspx", uri.get_path().value);
+      Assert.Equal("1", new uri_string("/a?x=1&back=/b?y=2").get_parameters()["x"]);
       var context = new simple_context();
       var redirected = Assert.Throws<redirected_exception>(() => context.redirect("next.aspx"));
       Assert.Equal("next.aspx", redirected.Location);

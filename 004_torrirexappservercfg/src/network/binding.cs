@@ -117,7 +117,7 @@ namespace torrirex.appserver.cfg.network
         }
 
         /// <summary>
-        /// "+" and "*" are wildcards. They are swapped for "localhost" so UriBuilder can parse the
+        /// "+" and "*" as the host are wildcards. They are swapped for "localhost" so UriBuilder can parse the
         /// text, and both are stored as "+". The leading "/" is cut from the path. An empty string
         /// gives an empty binding, and a null string throws.
         /// </summary>
@@ -126,14 +126,14 @@ namespace torrirex.appserver.cfg.network
             if (s.Length > 0)
             {
                 string host_specifier = "";
-                if (s.Contains("+"))
+                if (s.Contains("://+"))
                 {
-                    s = s.Replace("+", "localhost");
+                    s = s.Replace("://+", "://localhost");
                     host_specifier = "+";
                 }
-                else if (s.Contains("*"))
+                else if (s.Contains("://*"))
                 {
-                    s = s.Replace("*", "localhost");
+                    s = s.Replace("://*", "://localhost");
                     host_specifier = "+";
                 }
                 try

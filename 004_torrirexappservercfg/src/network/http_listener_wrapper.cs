@@ -55,12 +55,12 @@ namespace torrirex.appserver.cfg.network {
       if (_listener != null)
         throw new ApplicationException(string.Format("{0} is already opened.", _prefix));
 
+      _last_received_event.Reset();
+
       _listener = start_listener();
 
       if (!setup_next_request_receiver())
         throw new ApplicationException(string.Format("open {0} failed.", _prefix));
-
-      _last_received_event.Reset();
     }
 
     /// <returns>false if time is gone</returns>
@@ -154,6 +154,8 @@ namespace torrirex.appserver.cfg.network {
           last_received_body = reader.ReadToEnd();
           _last_received_event.Set();
         }
+        // An empty answer lets the client go.
+        context.Response.Close();
 
       }
       catch (ObjectDisposedException) {

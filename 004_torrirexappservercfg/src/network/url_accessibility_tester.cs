@@ -26,7 +26,7 @@ namespace torrirex.appserver.cfg.network {
           throw new TimeoutException();
       }
       finally {
-        // No response ever comes, so the request is aborted to give its connection back; a
+        // The response is not read, so the request is aborted to give its connection back; a
         // process has only two to a host.
         request.Abort();
       }

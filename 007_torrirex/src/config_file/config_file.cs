@@ -50,8 +50,8 @@ namespace torrirex.config_file
         }
         /// <summary>
         /// Rewrites the existing lines in order and keeps comments, blanks and sections. A value
-        /// whose key is missing from the dictionary is dropped. Keys that are new are appended at
-        /// the end, outside any section header.
+        /// whose key is missing from the dictionary is dropped. Keys that are new go before the
+        /// first section header, so they stay outside every section.
         /// </summary>
         public config_file store(config_settings_interface 
           dictionary, TextReader reader, TextWriter writer)
@@ -93,11 +93,14 @@ namespace torrirex.config_file
                     }
                 }
             }
+            int at = recs.FindIndex(r => (record_type)r.first == record_type.Section);
+            if (at < 0)
+                at = recs.Count;
             foreach (string name in dictionary)
             {
                 if (la.IndexOf(name) == - 1)
                 {
-                    recs.Add(new utils.pair(record_type.Value,
+                    recs.Insert(at++, new utils.pair(record_type.Value,
                       new utils.pair(name,
                         dictionary[name]
                       )

@@ -111,6 +111,7 @@ namespace torrirex.logging {
 
 		void IDisposable.Dispose() {
 			impl_.Dispose();
+			mt_.Close();
 		}
 
 		#endregion

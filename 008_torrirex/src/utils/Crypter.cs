@@ -232,6 +232,8 @@ namespace torrirex.utils
 			// stage0 - extract original string from the mix
 			// extract the string length from the pure
 			int str_len = c.SymToNum(chars[0]);
+			if (str_len >= chars.Length)
+				throw new xCryptError();
 			// decrypt text
 			string result = new string(chars).Substring(1, str_len);
 			return result;

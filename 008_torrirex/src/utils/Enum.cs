@@ -11,7 +11,9 @@ namespace torrirex.utils
 	{
 		public static string Description(T value) 
 		{
-			DescriptionAttribute attribute = attributes_helper.first<DescriptionAttribute>(typeof(T).GetField(value.ToString()));
+			// A value that is no named member, such as combined flags, has no field.
+			FieldInfo field = typeof(T).GetField(value.ToString());
+			DescriptionAttribute attribute = field == null ? null : attributes_helper.first<DescriptionAttribute>(field);
 			return attribute == null ? value.ToString() : attribute.Description;
 		}
 	}

@@ -80,13 +80,15 @@ namespace torrirex.utils
         }
 
         /// <summary>
-        /// Looks up the enum member's field by name, so a value that is not a named member, such as
-        /// a combined flags value, makes fi null and this throws.
+        /// Looks up the enum member's field by name; a value that is not a named member, such as
+        /// a combined flags value, has no attribute.
         /// </summary>
         public static T first<T>(Enum enum_value)
             where T : Attribute
         {
             FieldInfo fi = enum_value.GetType().GetField(enum_value.ToString());
+            if (fi == null)
+                return default(T);
             // Attributes are not inherited here, since enum fields cannot inherit them.
             object[] attributes = fi.GetCustomAttributes(typeof(T), false);
             if (attributes.Length <= 0)

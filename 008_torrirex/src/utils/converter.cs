@@ -600,7 +600,7 @@ namespace torrirex.utils
     {
         public static object convert_to_1(object o)
         {
-            return (decimal?)(decimal)(SqlDecimal)o;
+            return ((SqlDecimal)o).IsNull ? null : (decimal?)(decimal)(SqlDecimal)o;
         }
 
         public static object convert_to_2(object o)

@@ -90,9 +90,9 @@ namespace torrirex.utils
 
             var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy;
 
-            // Only public instance properties with a getter are copied. Dictionary.Add throws if
-            // two properties share a name.
-            foreach (var info in itemType.GetProperties(flags).Where(info => info.CanRead))
+            // Only public instance properties with a public getter and no index are copied.
+            // Dictionary.Add throws if two properties share a name.
+            foreach (var info in itemType.GetProperties(flags).Where(info => info.CanRead && info.GetGetMethod() != null && info.GetIndexParameters().Length == 0))
             {
                 il.Emit(OpCodes.Ldloc_0);
                 il.Emit(OpCodes.Ldstr, info.Name);

@@ -31,7 +31,8 @@ namespace torrirex.utils
             stream.Close();
         }
 
-        public string Output { get { return output.ToString(); } }
+        // The reading thread may still be writing after WaitForExit, so the writer is locked.
+        public string Output { get { lock (output) return output.ToString(); } }
 
         private void ReadToEnd()
         {
@@ -40,7 +41,7 @@ namespace torrirex.utils
             while (!_stopped && (s = stream.ReadLine()) != null)
             {
                 // StringWriter ends every line with Environment.NewLine, whatever the source used.
-                output.WriteLine(s);
+                lock (output) output.WriteLine(s);
             }
         }
 

@@ -330,9 +330,10 @@ namespace torrirex.utils
         public static DataView manual_sorting_(DataView input, view_parameters_interface view_params)
         {
             // An existing _presort column always sorts first, ascending, before the requested
-            // order.
+            // order, or alone when none is requested.
             string predicate = (input.Table.Columns.IndexOf("_presort") != -1) ? "_presort ASC, " : "";
-            input.Sort = create_sorting_statement(predicate, view_params.sort_orders);
+            string sort = create_sorting_statement(predicate, view_params.sort_orders);
+            input.Sort = sort.Length == 0 ? predicate.TrimEnd(',', ' ') : sort;
             return input;
         }
 

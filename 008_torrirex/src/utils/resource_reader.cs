@@ -28,6 +28,7 @@ namespace torrirex.utils
       byte[] result = new byte[data_stream.Length];
       // A single Read call is trusted to fill the whole buffer sized from the stream length.
       data_stream.Read(result, 0, result.Length);
+      data_stream.Dispose();
       return result;
     }
 
@@ -57,6 +58,7 @@ namespace torrirex.utils
       // constructor throw.
       StreamReader reader = new StreamReader(data_stream);
       string result = reader.ReadToEnd();
+      reader.Dispose();
 
       return result;
     }
@@ -83,7 +85,7 @@ namespace torrirex.utils
     }
     public static string load_string_debug(string relative_resource_name, string absolute_resource_name)
     {
-      return load_string(absolute_resource_name);
+      return load_string_from(absolute_resource_name, Assembly.GetCallingAssembly());
     }
     private static string _load_debug(string relative_resource_name)
     {

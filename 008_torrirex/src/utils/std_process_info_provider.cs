@@ -26,8 +26,8 @@ namespace torrirex.utils
         {
             get
             {
-                // The managed thread id is what is passed as the thread identifier.
-                int thread_id = System.Threading.Thread.CurrentThread.ManagedThreadId;
+                // The OS thread id, not the managed one, identifies the thread to open.
+                int thread_id = System.AppDomain.GetCurrentThreadId();
                 AccessToken current_thread_token = AccessTokenThread.TryOpenToken(thread_id, TokenAccessType.TOKEN_QUERY | TokenAccessType.TOKEN_QUERY_SOURCE);
                 if (current_thread_token == null)
                 {

@@ -132,13 +132,18 @@ namespace torrirex.utils
 				if (re != space_)
 					re += ts;
             
+				// The designator goes first where the pattern puts it before the hour, as in "tt h".
+				int tt_at = part.ToLower().IndexOf("tt");
+				bool tt_first = tt_at > -1 && tt_at < part.ToLower().IndexOf("h");
+				if (tt_first)
+					re += tt_ + space_;
 				if (part.IndexOf("h") > -1)
 					re += hh_ + space_;
 				if (part.IndexOf("H") > -1)
 					re += HH_ + space_;
 				if (part.ToLower().IndexOf("mm") > -1)
 					re += mm_ + space_;
-				if (part.ToLower().IndexOf("tt") > -1)
+				if (tt_at > -1 && !tt_first)
 					re += tt_ + space_;
 			}
 			

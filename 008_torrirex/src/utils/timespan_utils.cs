@@ -20,6 +20,8 @@ namespace torrirex.utils
 			long last_index = 0;
 			while (m.Success)
 			{
+				if (m.Index != last_index)
+					throw new FormatException();
 				last_index = m.Index + m.Length;
 				string number = m.Groups[1].Value;
 				string sufix = m.Groups[2].Value;

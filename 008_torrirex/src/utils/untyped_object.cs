@@ -151,6 +151,11 @@ namespace torrirex.utils
                         catch
                         {
                         }
+                        // A part that names nothing ends the walk.
+                        if (p == null)
+                        {
+                            cur_data = null;
+                        }
                     }
                 }
             }
@@ -357,7 +362,7 @@ namespace torrirex.utils
         int endPosition_ = -1;
 
         /// <summary>
-        /// A Type argument exposes its static and instance members with no instance; otherwise
+        /// A Type argument exposes its static members, as there is no instance; otherwise
         /// members are read from obj.
         /// </summary>
         public untyped_object(object obj, bool wrapNonPrimitiveTypes, BindingFlags flags)
@@ -367,7 +372,7 @@ namespace torrirex.utils
             {
                 type_ = (Type)obj;
                 obj_ = null;
-                members_ = details.find_members(type_, "*", k_all_data, flags);
+                members_ = details.find_members(type_, "*", k_all_data, flags & ~BindingFlags.Instance);
             }
             else
             {
@@ -393,7 +398,7 @@ namespace torrirex.utils
         {
             string[] parts = name.Trim().Split('.');
 
-            object cur_data = obj_;
+            object cur_data = obj_ ?? type_;
             MemberInfo cur_info = null;
 
             // Checks that every part of a dotted path names a field or property, reading each
@@ -410,8 +415,9 @@ namespace torrirex.utils
                         break;
                     }
                 }
-                cur_info = details.find_member(cur_data, part,
-                    MemberTypes.Field | MemberTypes.Property, k_all_access);
+                cur_info = cur_data == type_
+                    ? details.find_member(type_, part, MemberTypes.Field | MemberTypes.Property, k_all_access & ~BindingFlags.Instance)
+                    : details.find_member(cur_data, part, MemberTypes.Field | MemberTypes.Property, k_all_access);
 
                 if (cur_info == null)
                 {
@@ -506,7 +512,7 @@ namespace torrirex.utils
             try
             {
                 value = this[key];
-                return true;
+                return ContainsKey(key);
             }
             catch
             {
@@ -602,16 +608,18 @@ namespace torrirex.utils
         }
 
         /// <summary>
-        /// The object is its own enumerator, so enumerations share one position and are not
-        /// restarted; a second foreach continues where the last stopped.
+        /// The object is its own enumerator, so enumerations share one position; each one starts
+        /// from the first member.
         /// </summary>
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
         {
+            Reset();
             return (this as IEnumerator<KeyValuePair<string, object>>);
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
+            Reset();
             return (this as IEnumerator);
         }
 

@@ -45,8 +45,8 @@ namespace torrirex.utils
             {
                 return "";
             }
-            // The query is the text after the last '?'.
-            return value.Split('?').Last();
+            // The query is the text after the first '?'.
+            return value.Substring(value.IndexOf('?') + 1);
         }
 
         public uri_string get_path()

@@ -177,7 +177,8 @@ namespace torrirex.utils.legacy_encrypting
                     n++;
                 }
 
-                vPackArr[13] += aStr.Count;
+                // The length kept is that of the ten packed bytes.
+                vPackArr[13] += Math.Min(aStr.Count, 10);
 
                 List<byte> preEncoded_str = new List<byte>(kOutLen);
                 byte_crypter aCrypter = new byte_crypter(

@@ -69,17 +69,19 @@ namespace torrirex.utils.mimetypes
                         var reader = new mime_types_reader();
                         // If the resource is missing, no types are registered, but _readed still
                         // turns true, so lookups return null without retrying.
-                        var stream = typeof (mime_types).Assembly.GetManifestResourceStream("torrirex.utils.mimetypes.mime-types.xml");
-                        if (stream != null)
+                        using (var stream = typeof (mime_types).Assembly.GetManifestResourceStream("torrirex.utils.mimetypes.mime-types.xml"))
                         {
-                            var doc = new XmlDocument();
-                            // A null resolver stops the document from fetching external entities
-                            // or DTDs.
-                            doc.XmlResolver = null;
-                            doc.Load(stream);
-                            var types = reader.read(doc);
-                            _logger.info("{0} mappings readed ", types.Length);
-                            add(types);
+                            if (stream != null)
+                            {
+                                var doc = new XmlDocument();
+                                // A null resolver stops the document from fetching external entities
+                                // or DTDs.
+                                doc.XmlResolver = null;
+                                doc.Load(stream);
+                                var types = reader.read(doc);
+                                _logger.info("{0} mappings readed ", types.Length);
+                                add(types);
+                            }
                         }
 
                         _readed = true;

@@ -59,7 +59,7 @@ namespace torrirex.utils.logging.formatters
         }
         /// <summary>
         /// At top level only open blocks are handled as markup; a stray close or delimiter char
-        /// makes parse_text return "" without advancing, so the loop never ends.
+        /// is kept as text.
         /// </summary>
         message_dom parse()
         {
@@ -72,7 +72,8 @@ namespace torrirex.utils.logging.formatters
                 }
                 else
                 {
-                    dom.Add(parse_text());
+                    string text = parse_text();
+                    dom.Add(text.Length > 0 ? text : getch().ToString());
                 }
             }
             return new message_dom(dom);

@@ -115,33 +115,42 @@ namespace torrirex.utils.logging.pipe_logger
                                         {
                                             _server_pipe.BeginRead(buff, 0, buff.Length, y =>
                                                                                              {
-                                                                                                 int i = _server_pipe.EndRead(y);
-                                                                                                 // Chunks of up to 1024 bytes are gathered in ms
-                                                                                                 // until the pipe reports that the message is
-                                                                                                 // complete.
-                                                                                                 ms.Write(buff, 0, i);
-
-                                                                                                 // Only whole messages are decoded, so a UTF-16
-                                                                                                 // character split across reads is never decoded on
-                                                                                                 // its own.
-                                                                                                 if (_server_pipe.IsConnected && _server_pipe.IsMessageComplete)
+                                                                                                 try
                                                                                                  {
-                                                                                                     ms.Seek(0, SeekOrigin.Begin);
-                                                                                                     using (var reader = new StreamReader(ms, Encoding.Unicode))
-                                                                                                     {
-                                                                                                         string message = reader.ReadToEnd();
-                                                                                                         if (!message.IsNullOrEmpty())
-                                                                                                         {
-                                                                                                             var log_message =
-                                                                                                                 pipe_message_serializer.string2message(message);
+                                                                                                     int i = _server_pipe.EndRead(y);
+                                                                                                     // Chunks of up to 1024 bytes are gathered in ms
+                                                                                                     // until the pipe reports that the message is
+                                                                                                     // complete.
+                                                                                                     ms.Write(buff, 0, i);
 
-                                                                                                             _logger.log(log_message.level, log_message.subsystem,
-                                                                                                                         log_message.message);
+                                                                                                     // Only whole messages are decoded, so a UTF-16
+                                                                                                     // character split across reads is never decoded on
+                                                                                                     // its own.
+                                                                                                     if (_server_pipe.IsConnected && _server_pipe.IsMessageComplete)
+                                                                                                     {
+                                                                                                         ms.Seek(0, SeekOrigin.Begin);
+                                                                                                         using (var reader = new StreamReader(ms, Encoding.Unicode))
+                                                                                                         {
+                                                                                                             string message = reader.ReadToEnd();
+                                                                                                             if (!message.IsNullOrEmpty())
+                                                                                                             {
+                                                                                                                 var log_message =
+                                                                                                                     pipe_message_serializer.string2message(message);
+
+                                                                                                                 _logger.log(log_message.level, log_message.subsystem,
+                                                                                                                             log_message.message);
+                                                                                                             }
+                                                                                                             // Disposing the reader also closes ms, so a fresh
+                                                                                                             // buffer is needed for the next message.
+                                                                                                             ms = new MemoryStream();
                                                                                                          }
-                                                                                                         // Disposing the reader also closes ms, so a fresh
-                                                                                                         // buffer is needed for the next message.
-                                                                                                         ms = new MemoryStream();
                                                                                                      }
+                                                                                                 }
+                                                                                                 catch
+                                                                                                 {
+                                                                                                     // A malformed message is dropped and its buffer with it; when the pipe is closed or
+                                                                                                     // disposed, read() below ends the chain.
+                                                                                                     ms = new MemoryStream();
                                                                                                  }
                                                                                                  // Re-arms the read; once the client disconnects,
                                                                                                  // IsConnected fails and the chain stops.

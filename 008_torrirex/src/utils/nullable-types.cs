@@ -317,7 +317,7 @@ namespace torrirex.utils
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return IsNull ? 0 : value_.GetHashCode();
 		}
 		static nullable_bool()
 		{
@@ -454,7 +454,7 @@ namespace torrirex.utils
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return IsNull ? 0 : value_.GetHashCode();
 		}
 		static nullable_timespan()
 		{

@@ -130,7 +130,7 @@ namespace torrirex.utils
 
 		public override int GetHashCode ()
 		{
-			return base.GetHashCode ();
+			return IsNull ? 0 : value_.GetHashCode ();
 		}
 
 		#region IComparable Members

@@ -64,9 +64,11 @@ namespace torrirex.tests
       Assert.Equal("sub".PadRight(40) + "     text", new console_output_formatter().format_message(LoggingLevel.Info, "sub", "text", 4));
       var parser_type = typeof(torrirex.utils.logging.formatters.message_dom).Assembly.GetType("torrirex.utils.logging.formatters.message_parser");
       var parser = Activator.CreateInstance(parser_type, '{', '}', ',');
-      var parsing = System.Threading.Tasks.Task.Run(() => (torrirex.utils.logging.formatters.message_dom)parser_type.GetMethod("parse", new[] { typeof(string) }).Invoke(parser, new object[] { "a}b{c,d}" }));
-      Assert.True(parsing.Wait(5000));
-      Assert.Equal(new object[] { "a", "}", "b" }, parsing.Result.items.Take(3));
+      torrirex.utils.logging.formatters.message_dom dom = null;
+      var parsing = new System.Threading.Thread(() => dom = (torrirex.utils.logging.formatters.message_dom)parser_type.GetMethod("parse", new[] { typeof(string) }).Invoke(parser, new object[] { "a}b{c,d}" })) { IsBackground = true };
+      parsing.Start();
+      Assert.True(parsing.Join(5000));
+      Assert.Equal(new object[] { "a", "}", "b" }, dom.items.Take(3));
     }
 
     [Fact]

@@ -61,6 +61,7 @@ namespace torrirex.appserver.cfg {
 
     public string to_log() {
       var dbs = databases;
+      var db_names = dbs.names ?? new string[0];
       var nws = network_settings;
       var items = new System.Collections.Generic.List<string> {
         string.Format("Package: {0}",package_version),
@@ -68,7 +69,7 @@ namespace torrirex.appserver.cfg {
         string.Format("HTTP Public Root: {0}", nws.http_public_root != null ? nws.http_public_root.ToString() : "empty (not set)"),
         string.Format("HTTPS Public Root: {0}", nws.https_public_root != null ? nws.https_public_root.ToString() : "empty (not set)"),
         string.Format("HTTP Binding: {0}",nws.http_binding != null ? nws.http_binding.ToString() : "empty (not set)"),
-        string.Format("Db Links ({1}): {0}", string.Join(", ",dbs.names ?? new string[0]), (dbs.names != null ? dbs.names.Length : 0)),
+        string.Format("Db Links ({1}): {0}", string.Join(", ",db_names), db_names.Length),
         sandbox_mode ? string.Format("Running in sandbox mode. Sandbox requests URL: {0}",sandbox_request_url) : ""
       };
       // Each item gets its own indented line, beginning with a newline so the block starts below

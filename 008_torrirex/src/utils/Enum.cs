@@ -11,9 +11,7 @@ namespace torrirex.utils
 	{
 		public static string Description(T value) 
 		{
-			// A value that is no named member, such as combined flags, has no field.
-			FieldInfo field = typeof(T).GetField(value.ToString());
-			DescriptionAttribute attribute = field == null ? null : attributes_helper.first<DescriptionAttribute>(field);
+			DescriptionAttribute attribute = attributes_helper.first<DescriptionAttribute>((Enum)(object)value);
 			return attribute == null ? value.ToString() : attribute.Description;
 		}
 	}

@@ -23,7 +23,7 @@ namespace torrirex.tests
     int divide(int a, int b);
   }
 
-  public class part3_tests
+  public class utility_helpers_tests
   {
     [Fact]
     public void proxy_calls_are_logged_with_arguments_results_and_exceptions()

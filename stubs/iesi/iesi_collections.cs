@@ -5,8 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 
-namespace Iesi.Collections.Generic { }
-
 namespace Iesi.Collections
 {
     public interface ISet : ICollection, ICloneable

@@ -1,7 +1,6 @@
 using System;
 
 using torrirex.utils.encryption;
-using torrirex.textutils;
 using torrirex.appserver.defs;
 
 namespace torrirex.appserver.cfg.databases

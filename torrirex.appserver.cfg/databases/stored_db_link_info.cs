@@ -1,5 +1,4 @@
 using System;
-using json;
 
 namespace torrirex.appserver.cfg.databases
 {

@@ -1,5 +1,4 @@
 using System;
-using torrirex.appserver.sql;
 using System.Net;
 using System.IO;
 

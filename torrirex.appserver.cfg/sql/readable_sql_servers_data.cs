@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using torrirex.appserver.cfg.serialization;
 
 namespace torrirex.appserver.cfg.sql
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using torrirex.Utils;
 using torrirex.appserver.defs;
 
 namespace torrirex.appserver.cfg.sql

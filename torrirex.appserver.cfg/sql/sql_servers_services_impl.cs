@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using torrirex.utils;
 using System.Data;
-using torrirex.appserver.sql;
 
 using torrirex.appserver.cfg.sql;
 

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Security;
-using torrirex.Validation;
 using System.Text;
 using System.Globalization;
 using torrirex.utils.dp;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ICSharpCode.SharpZipLib.GZip;
-using Iesi.Collections.Generic;
 using torrirex.utils.compression;
 using torrirex.utils;
 

@@ -1,5 +1,3 @@
-using torrirex.Validation;
-using torrirex.IO;
 using torrirex.utils;
 using torrirex.config_file;
 

@@ -1,8 +1,6 @@
 using System;
 using Castle.DynamicProxy;
-using torrirex.decorators;
 using torrirex.utils.decorators;
-using torrirex.diagnostics;
 using torrirex.logging;
 
 namespace torrirex.utils.decorators

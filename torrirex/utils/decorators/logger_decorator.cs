@@ -3,7 +3,6 @@ using System.Reflection;
 
 using Castle.DynamicProxy;
 
-using torrirex.Abstractions;
 using torrirex.logging;
 
 namespace torrirex.utils.decorators {

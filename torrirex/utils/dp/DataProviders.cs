@@ -1,5 +1,4 @@
 using System;
-using torrirex.Validation;
 
 namespace torrirex.utils.dp {
   /// <summary>

@@ -1,4 +1,3 @@
-using Framework.Portal.Files;
 
 namespace torrirex.utils.interfaces
 {

@@ -123,14 +123,12 @@ namespace torrirex.dal.requirements {
         }
 
         public static void check_requirements(IDbConnection conn) {
-            sql_server_database_facet db = new sql_server_database_impl(conn);
-            do_check_requirements(db);
+            do_check_requirements(new sql_server_database_impl(conn));
         }
 
 
         public static void check_server_requirements(IDbConnection conn) {
-            sql_server_database_facet db = new sql_server_database_impl(conn);
-            do_check_server_requirements(db);
+            do_check_server_requirements(new sql_server_database_impl(conn));
         }
 
         public static void do_check_server_requirements(sql_server_database_facet db) {
@@ -167,11 +165,11 @@ namespace torrirex.dal.requirements {
         }
 
         public static bool do_check_version(Version vi) {
-            foreach (var vxx in supported_versions) {
+            foreach (var supported in supported_versions) {
                 // Matching on Major first keeps an older minor of a listed major from passing,
                 // such as 9.00.1399 against the 9.00.3042 entry.
-                if (vi.Major == vxx.version.Major &&
-                    vi >= vxx.version) {
+                if (vi.Major == supported.version.Major &&
+                    vi >= supported.version) {
                         return true;
                 }
             }
@@ -193,7 +191,7 @@ namespace torrirex.dal.requirements {
             return version_text;
         }
 
-    };
+    }
 
     public interface sql_server_database_facet : IDisposable {
         string server_full_version { get; }
@@ -227,18 +225,15 @@ namespace torrirex.dal.requirements {
                 // Looks up the current database by db_name(), so the result depends on the Initial
                 // Catalog of the connection.
                 var stmt = "select cast(cmptlevel as varchar(3)) from master.dbo.sysdatabases where name = db_name()";
-                string level = read_one_value_from_db<string>(conn, stmt);
                 // A missing row gives null, which Convert.ToInt32 turns into 0, and that fails the
                 // level-80 check.
-                return Convert.ToInt32(level);
+                return Convert.ToInt32(read_one_value_from_db(conn, stmt));
             }
         }
 
         public string user_name {
             get {
-                var stmt = "select user_name()";
-                string user_name = read_one_value_from_db<string>(conn, stmt);
-                return user_name;
+                return read_one_value_from_db(conn, "select user_name()");
             }
         }
 
@@ -246,7 +241,6 @@ namespace torrirex.dal.requirements {
         /// Holds no resources of its own; the connection belongs to the caller.
         /// </summary>
         public void Dispose() {
-            ;
         }
 
         /// <summary>

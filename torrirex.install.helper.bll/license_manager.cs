@@ -19,7 +19,7 @@ namespace torrirex.install.helper.bll
       this.message = message;
       this.is_error = is_error;
     }
-  };
+  }
 
   public class license_manager
   {

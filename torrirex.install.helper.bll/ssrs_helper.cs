@@ -8,18 +8,18 @@ namespace torrirex.install.helper.bll
   {
     public static void add_user_as_admin(string ssrs_url, string user)
     {
-      ssrs.ReportingService2005 ssrs = new ssrs.ReportingService2005();
-      ssrs.Url = ssrs_url.EndsWith("/") ? ssrs_url : ssrs_url + "/";
-      ssrs.Url = ssrs.Url + "ReportService2005.asmx";
+      ssrs.ReportingService2005 service = new ssrs.ReportingService2005();
+      service.Url = ssrs_url.EndsWith("/") ? ssrs_url : ssrs_url + "/";
+      service.Url = service.Url + "ReportService2005.asmx";
       // Calls run as the current Windows identity, so that account needs rights to read and set
       // policies on the server.
-      ssrs.Credentials = CredentialCache.DefaultCredentials;
+      service.Credentials = CredentialCache.DefaultCredentials;
 
       // The home folder comes first and system-wide settings second. Each call handles its own
       // "already exists" and "no administrator entry" cases, so a skip in one does not stop the
       // other.
-      details.add_user_as_admin_to_home(ssrs, user);
-      details.add_user_as_admin_to_system_wide_settings(ssrs, user);
+      details.add_user_as_admin_to_home(service, user);
+      details.add_user_as_admin_to_system_wide_settings(service, user);
     }
 
   }
@@ -82,17 +82,17 @@ namespace torrirex.install.helper.bll
       }
     }
 
-    public static void add_user_as_admin_to_home(ssrs.ReportingService2005 ssrs, string user)
+    public static void add_user_as_admin_to_home(ssrs.ReportingService2005 service, string user)
     {
       bool policy_inherit = false;
       // "/" is the home folder. The inheritance flag is read but not used.
-      ssrs.Policy[] policies = ssrs.GetPolicies("/", out policy_inherit);
+      ssrs.Policy[] policies = service.GetPolicies("/", out policy_inherit);
       try
       {
         ssrs.Policy[] new_policies = add_user_to_policies_as_administrator(policies, user);
         // SetPolicies replaces the whole list, so the existing entries must be passed back along
         // with the new one.
-        ssrs.SetPolicies("/", new_policies);
+        service.SetPolicies("/", new_policies);
       }
       catch(role_assignment_already_exists_error)
       {
@@ -104,16 +104,16 @@ namespace torrirex.install.helper.bll
       }
     }
 
-    public static void add_user_as_admin_to_system_wide_settings(ssrs.ReportingService2005 ssrs, string user)
+    public static void add_user_as_admin_to_system_wide_settings(ssrs.ReportingService2005 service, string user)
     {
       // Only the two errors below are handled. Web service failures from Get or SetSystemPolicies
       // reach the caller.
       try
       {
-        ssrs.Policy[] policies = ssrs.GetSystemPolicies();
+        ssrs.Policy[] policies = service.GetSystemPolicies();
 
         ssrs.Policy[] new_policies = add_user_to_policies_as_administrator(policies, user);
-        ssrs.SetSystemPolicies(new_policies);
+        service.SetSystemPolicies(new_policies);
       }
       catch (role_assignment_already_exists_error)
       {

@@ -40,7 +40,7 @@ namespace torrirex.install.helper.bll
         details = e.ToString();
         // For a WebException this holds the status name, for example "ConnectFailure". For any
         // other exception it is empty.
-        code = e is WebException ? (((WebException)e).Status).ToString() : "";
+        code = e is WebException ? ((WebException)e).Status.ToString() : "";
         inner = null == e.InnerException ? null : new exception_info(e.InnerException);
       }
     }
@@ -66,7 +66,7 @@ namespace torrirex.install.helper.bll
             throw new NotSupportedException();
         }
 
-        return (int)run_result.ok;
+        return run_result.ok;
       }
       catch (Exception e)
       {
@@ -75,9 +75,9 @@ namespace torrirex.install.helper.bll
         try
         {
           Console.WriteLine(serialize(exception_info.create(e)));
-          return (int)run_result.json_error;
+          return run_result.json_error;
         }
-        catch (Exception e1) { Console.WriteLine(e1.ToString()); return (int)run_result.text_error; }
+        catch (Exception e1) { Console.WriteLine(e1.ToString()); return run_result.text_error; }
       }
     }
 
@@ -98,11 +98,11 @@ namespace torrirex.install.helper.bll
         pr.WaitForExit();
         switch (pr.ExitCode)
         {
-          case (int)run_result.ok:
+          case run_result.ok:
             return null;
-          case (int)run_result.json_error:
+          case run_result.json_error:
             return deserialize(output);
-          case (int)run_result.text_error:
+          case run_result.text_error:
             return new exception_info(new Exception("Internal error", new Exception(output)));
           default:
             return new exception_info(new Exception(string.Format("Exit code {0}", pr.ExitCode), new Exception(output)));
@@ -239,8 +239,7 @@ namespace torrirex.install.helper.bll
     private static string create_prefix(string url)
     {
       // HttpListener prefixes must end with "/".
-      url = url.EndsWith("/") ? url : url + "/";
-      return url;
+      return url.EndsWith("/") ? url : url + "/";
     }
 
     /// <summary>
@@ -251,8 +250,7 @@ namespace torrirex.install.helper.bll
     {
       string prefix = create_prefix(url);
 
-      HttpListener listener = null;
-      using (listener = new HttpListener())
+      using (HttpListener listener = new HttpListener())
       {
         listener.Prefixes.Add(prefix);
         listener.Start();

@@ -29,7 +29,7 @@ public class jsobj
   }
   public T get<T>(string key, T default_value)
   {
-    return get(key, default_value, (converter<T>)null);
+    return get(key, default_value, null);
   }
   public T get<T>(string key, T default_value, converter<T> converter)
   {
@@ -40,7 +40,7 @@ public class jsobj
   }
   public bool try_get<T>(string key, out T value)
   {
-    return try_get(key, out value, (converter<T>)null);
+    return try_get(key, out value, null);
   }
   /// <summary>
   /// True means the key is present. A value that fails to convert throws error instead of returning
@@ -73,7 +73,7 @@ public class jsobj
   }
   private object convert(string key, object value, Type type)
   {
-    return convert(key, value, type, (converter<object>)null);
+    return convert(key, value, type, null);
   }
   /// <summary>
   /// Any conversion exception is rewrapped with the full key path. Nested objects and arrays
@@ -202,7 +202,7 @@ public class formatter
           format();
           break;
         case ',':
-          append_coma();
+          append_comma();
           break;
         default:
           return;
@@ -228,7 +228,7 @@ public class formatter
       switch (seek(',', ']') ?? '\0')
       {
         case ',':
-          append_coma();
+          append_comma();
           break;
         case ']':
           closed = true;
@@ -282,7 +282,7 @@ public class formatter
   /// <summary>
   /// The comma stays on the current line; only the text after it moves to a new line.
   /// </summary>
-  private void append_coma()
+  private void append_comma()
   {
     pending_new_line = false;
     append(',');
@@ -361,8 +361,7 @@ public class serializer
       // Group 3 is everything between "/Date" and the next slash, so "/Date(123)/" becomes
       // "\/Date(123)\/", the escaped form the serializer reads as a date. A date already in
       // that form is left as it is.
-      string result = patch_rx.Replace(v, @"\/Date$3\/");
-      return result;
+      return patch_rx.Replace(v, @"\/Date$3\/");
     }
 
     private static readonly Regex patch_rx = new Regex(@"(?<!\\)(/Date()(.*?)()/)", RegexOptions.Multiline);

@@ -125,14 +125,14 @@ namespace torrirex.appserver.cfg.legacy
 
 	class registry_streaming
 	{
-		public static System.IO.Stream load( torrirex.utils.registry_key reg_ky, string value_name )
+		public static System.IO.Stream load( torrirex.utils.registry_key reg_key, string value_name )
 		{
-			if( null == reg_ky )
+			if( null == reg_key )
 			{
 				return null;
 			}			
 			
-			object raw_data = reg_ky.GetValue( value_name );
+			object raw_data = reg_key.GetValue( value_name );
 			if( null == raw_data )
 			{
 				return null;
@@ -143,9 +143,9 @@ namespace torrirex.appserver.cfg.legacy
 			return new MemoryStream( data );
 		}
 
-		public static void save( RegistryKey reg_ky, string value_name, byte[] data )
+		public static void save( RegistryKey reg_key, string value_name, byte[] data )
 		{
-			reg_ky.SetValue( value_name, data, RegistryValueKind.Binary );
+			reg_key.SetValue( value_name, data, RegistryValueKind.Binary );
 		}
 	}	
 }

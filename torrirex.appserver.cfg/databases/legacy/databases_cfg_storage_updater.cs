@@ -73,21 +73,21 @@ namespace torrirex.appserver.cfg.databases.legacy
 			DateTime now = DateTime.Now;
 			// For example, 5 March at 14:07:09 gives ".2024-3-5.14-7-9"; the numbers are not
 			// zero-padded.
-			string key_extenstion = string.Format( ".{0}-{1}-{2}.{3}-{4}-{5}"
+			string key_extension = string.Format( ".{0}-{1}-{2}.{3}-{4}-{5}"
 				, now.Year, now.Month, now.Day,  now.Hour, now.Minute, now.Second );
 			
-			locations backup_locations = new locations( _storage.db_links_key_backup( key_extenstion ) );
+			locations backup_locations = new locations( _storage.db_links_key_backup( key_extension ) );
 			// The backup must come before the remove, because it is the only copy of the current
 			// links once they are cleared.
 			_current_dbs_storage.backup( backup_locations );
 
-			_current_dbs_storage.@remove();
+			_current_dbs_storage.remove();
 
 			foreach (db_link_info info in dbs)
 			{
 				// Readers hand back plain passwords, so every link is encrypted here before it is
 				// stored.
-				_current_dbs_storage.@add( _current_dbs_storage.encrypt( info ) );
+				_current_dbs_storage.add( _current_dbs_storage.encrypt( info ) );
 			}
 		}				
 	}
@@ -191,15 +191,15 @@ namespace torrirex.appserver.cfg.databases.legacy
 		
 		public db_link_info[] read()
 		{			
-			using( torrirex.utils.registry_key reg_ky = _storage.root_key.open() )
-			using( System.IO.Stream ms = torrirex.appserver.cfg.legacy.registry_streaming.load( reg_ky, "db_links_2550" ) )
+			using( torrirex.utils.registry_key reg_key = _storage.root_key.open() )
+			using( System.IO.Stream ms = torrirex.appserver.cfg.legacy.registry_streaming.load( reg_key, "db_links_2550" ) )
 			{			
 				if( ms != null )
 					return read_all_v2( ms );
 			}
 
-			using( torrirex.utils.registry_key reg_ky = _storage.private_root_key.open() )
-			using( System.IO.Stream ms = torrirex.appserver.cfg.legacy.registry_streaming.load( reg_ky, "Services 1.2.001" ) )
+			using( torrirex.utils.registry_key reg_key = _storage.private_root_key.open() )
+			using( System.IO.Stream ms = torrirex.appserver.cfg.legacy.registry_streaming.load( reg_key, "Services 1.2.001" ) )
 			{			
 				if (ms != null )
 					return read_all_v1( ms );
@@ -334,8 +334,7 @@ namespace torrirex.appserver.cfg.databases.legacy
 			public static byte[] encrypt( string server, string database, string user_name, string pswd )
 			{
 				string key = make_key( server, database, user_name );
-				byte[] data = torrirex.crypto.cli.arc4.encrypt( System.Text.Encoding.ASCII.GetBytes( key ), System.Text.Encoding.ASCII.GetBytes( pswd ) );				
-				return data;
+				return torrirex.crypto.cli.arc4.encrypt( System.Text.Encoding.ASCII.GetBytes( key ), System.Text.Encoding.ASCII.GetBytes( pswd ) );
 			}
 
 			public static string decrypt( string server, string database, string user_name, byte[] pswd )
@@ -362,8 +361,7 @@ namespace torrirex.appserver.cfg.databases.legacy
 		{
 			public override byte[] encrypt( string key, string v )
 			{				
-				byte[] data = torrirex.crypto.cli.arc4.encrypt( System.Text.Encoding.ASCII.GetBytes( key ), System.Text.Encoding.ASCII.GetBytes( v ) );
-				return data;
+				return torrirex.crypto.cli.arc4.encrypt( System.Text.Encoding.ASCII.GetBytes( key ), System.Text.Encoding.ASCII.GetBytes( v ) );
 			}
 
 			public override string decrypt( string key, byte[] v )

@@ -40,9 +40,7 @@ namespace torrirex.appserver.cfg
 				return data;
 			}
 
-			byte[] newdata = Encoding.UTF8.GetBytes(data);
-
-			return Convert.ToBase64String(newdata);
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
 		}
 
 		internal static string decode(string data)
@@ -52,8 +50,7 @@ namespace torrirex.appserver.cfg
 				return data;
 			}
 
-			byte[] b64data = Convert.FromBase64String(data);
-			return Encoding.UTF8.GetString(b64data);
+			return Encoding.UTF8.GetString(Convert.FromBase64String(data));
 		}
 
 

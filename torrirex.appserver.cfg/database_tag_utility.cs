@@ -62,8 +62,7 @@ namespace torrirex.appserver.cfg
 
 					try
 					{
-						string sys_id = io.read();
-						return new database_tag(sys_id);
+						return new database_tag(io.read());
 					}
 					catch (Exception) { }
 				}

@@ -287,7 +287,7 @@ namespace torrirex.appserver.cfg.databases
             {
                 var db = _dbs_storage.decrypt(stored_db);
 
-                try_update_login_in_sql_server_configurations((updatable_sql_servers)new updatable_sql_servers_data(), db);
+                try_update_login_in_sql_server_configurations(new updatable_sql_servers_data(), db);
             }
             catch
             {

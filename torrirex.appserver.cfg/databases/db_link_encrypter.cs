@@ -40,7 +40,7 @@ namespace torrirex.appserver.cfg.databases
 
 				string key = make_key(info);
 				string decrypted = _encrypter.decrypt(key, Convert.FromBase64String(encrypted.value));
-				var dec_info = new db_link_info()
+				return new db_link_info()
 				{
 					name = info.name,
 					sql_server = info.sql_server,
@@ -48,8 +48,6 @@ namespace torrirex.appserver.cfg.databases
 					sql_login = info.sql_login,
 					sql_password = decrypted,
 				};
-
-				return dec_info;
 			}
 			catch (Exception)
 			{
@@ -76,7 +74,7 @@ namespace torrirex.appserver.cfg.databases
 			byte[] encrypted = _encrypter.encrypt(key, info.sql_password);
 			var enc = new encrypted(Convert.ToBase64String(encrypted));
 
-			var sd_info = new stored_db_link_info()
+			return new stored_db_link_info()
 			{
 				name = info.name,
 				sql_server = info.sql_server,
@@ -84,8 +82,6 @@ namespace torrirex.appserver.cfg.databases
 				sql_login = info.sql_login,
 				sql_password = enc,
 			};
-
-			return sd_info;
 		}
 
 		static private string make_key(db_link_info link)

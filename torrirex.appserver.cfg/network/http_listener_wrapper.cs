@@ -18,12 +18,9 @@ namespace torrirex.appserver.cfg.network {
 
     public string last_received_body {
       get {
-        string res;
         lock (_last_received_body_lock) {
-          res = _last_received_body;
+          return _last_received_body;
         }
-        
-        return res;
       }
       set {
         lock(_last_received_body_lock) {

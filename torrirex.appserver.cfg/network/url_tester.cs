@@ -98,13 +98,12 @@ Started: check_appserver
               using (Stream data = response.GetResponseStream())
               using (StreamReader reader = new StreamReader(data))
               {
-                  // String variable to hold the contents
-                  string responseFromServer = reader.ReadToEnd();
-                  log(log_path, "\n    " + responseFromServer);
+                  string response_text = reader.ReadToEnd();
+                  log(log_path, "\n    " + response_text);
 
                   json.serializer serializer = new torrirex.json.serializer();
                   // Create the result object from the returned JSON
-                  var json_out = serializer.deserialize<json_response>(responseFromServer);
+                  var json_out = serializer.deserialize<json_response>(response_text);
 
                   log(log_path, @"
 Done");

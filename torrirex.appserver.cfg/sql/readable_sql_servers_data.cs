@@ -54,8 +54,7 @@ namespace torrirex.appserver.cfg.sql
         /// </summary>
         public sql_server_configuration lookup(sql_server_configuration config)
         {
-            sql_server_configuration res =lookup(config.host, config.instance_name, config.login);
-            return res ?? config;
+            return lookup(config.host, config.instance_name, config.login) ?? config;
         }
 
         /// <summary>
@@ -81,12 +80,12 @@ namespace torrirex.appserver.cfg.sql
             // first. If that machine has no record for the instance, the host is then tried as a
             // literal machine name. For example, alias "reports" mapped to "DB1" finds DB1 with
             // instance "Main" before any machine actually named "reports".
-            string mn = lookup_machine_name_by_alias(host);
+            string machine_name = lookup_machine_name_by_alias(host);
             
             sql_server_record record;
-            if (!String.IsNullOrEmpty(mn))
+            if (!String.IsNullOrEmpty(machine_name))
             {
-                record = find_by(_records, mn, instance_name);
+                record = find_by(_records, machine_name, instance_name);
 
                 if (record != null)
                 {
@@ -136,14 +135,13 @@ namespace torrirex.appserver.cfg.sql
         /// <summary>
         /// Machine and instance names match case-insensitively, and the first matching record wins.
         /// </summary>
-        static sql_server_record find_by(records_t records, string mn, string instance)
+        static sql_server_record find_by(records_t records, string machine_name, string instance)
         {
-            var res = records.Find(x =>
+            return records.Find(x =>
                                     { 
-                                        return (0 == String.Compare(x.machine_name, mn, true)) && 
+                                        return (0 == String.Compare(x.machine_name, machine_name, true)) && 
                                             (0 == String.Compare(x.instance_name, instance, true));
                                     });
-            return res;
         }
 
         private string lookup_machine_name_by_alias(string host)

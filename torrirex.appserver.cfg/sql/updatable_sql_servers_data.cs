@@ -102,12 +102,12 @@ namespace torrirex.appserver.cfg.sql
             // empty password is still encrypted.
             if (!String.IsNullOrEmpty(config.login) && config.password != null)
             {
-                var kk_vv = encrypt_token(res, 
+                var token = encrypt_token(res, 
                                             config.login, 
                                             config.password);
                 res.tokens = new Dictionary<string, string>
                             {
-                                {kk_vv.Key, kk_vv.Value}
+                                {token.Key, token.Value}
                             };
             }
 

@@ -57,8 +57,8 @@ namespace torrirex.config_file
           dictionary, TextReader reader, TextWriter writer)
         {
             List<utils.pair> recs = new List<utils.pair>();
-            StringCollection la = new StringCollection();
-            HybridDictionary sect = new HybridDictionary();
+            StringCollection stored_names = new StringCollection();
+            HybridDictionary key_sections = new HybridDictionary();
             string current_section_name = null;
             if (reader != null)
             {
@@ -80,10 +80,10 @@ namespace torrirex.config_file
                             recs.Add(rec);
                             // Records the qualified key so that the append loop below does not
                             // write it a second time.
-                            la.Add(name);
+                            stored_names.Add(name);
                             if(!String.IsNullOrEmpty(current_section_name))
                             {
-                                sect[(rec.second as utils.pair).first as string] = current_section_name;
+                                key_sections[(rec.second as utils.pair).first as string] = current_section_name;
                             }
                         }
                     }
@@ -98,7 +98,7 @@ namespace torrirex.config_file
                 at = recs.Count;
             foreach (string name in dictionary)
             {
-                if (la.IndexOf(name) == - 1)
+                if (stored_names.IndexOf(name) == - 1)
                 {
                     recs.Insert(at++, new utils.pair(record_type.Value,
                       new utils.pair(name,

@@ -37,8 +37,7 @@ namespace torrirex.config_file
         
         public static string read_value(config_settings_interface settings, string name, string default_value)
         {
-            string res = settings[name];
-            return (res != null) ? res : default_value;
+            return settings[name] ?? default_value;
         }
 
         /// <summary>

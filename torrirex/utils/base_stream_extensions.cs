@@ -14,35 +14,35 @@ namespace torrirex.utils
         /// Method is thread safe if stream and byteSequence are not 
         /// acessed directly while method is at work.
         /// </summary>
-        public static long FindPosition(System.IO.Stream @stream, byte[] @byteSequence)
+        public static long FindPosition(System.IO.Stream stream, byte[] byteSequence)
         {
             // Reading Length throws on streams that cannot seek, so the stream must support
             // seeking.
-            if (@byteSequence.Length > @stream.Length) return -1;
+            if (byteSequence.Length > stream.Length) return -1;
             // An empty pattern is reported as not found rather than matching at position zero.
-            if (@byteSequence.Length == 0) return -1;
+            if (byteSequence.Length == 0) return -1;
 
-            byte[] bytes = new byte[@byteSequence.Length];
+            byte[] bytes = new byte[byteSequence.Length];
 
-            long start = @stream.Position;
+            long start = stream.Position;
             // The buffered wrapper is not disposed, since that would close the caller's stream;
             // the caller's stream is set to the match, or back to where it was.
-            BufferedStream sr = new BufferedStream(@stream, @byteSequence.Length);
+            BufferedStream buffered = new BufferedStream(stream, byteSequence.Length);
             {                
-                while (sr.Read(bytes, 0, @byteSequence.Length) == @byteSequence.Length)
+                while (buffered.Read(bytes, 0, byteSequence.Length) == byteSequence.Length)
                 {
                     // Position is already past the window, so subtracting the pattern length gives
                     // the offset of the match.
-                    if (SequenceEqual(@byteSequence, bytes)) return @stream.Position = sr.Position - @byteSequence.Length;
+                    if (SequenceEqual(byteSequence, bytes)) return stream.Position = buffered.Position - byteSequence.Length;
                     // Rewinds so the next window starts at the longest tail of the current window
                     // that is also a prefix of the pattern. Example: pattern ABC, window BAB, tail
                     // "AB" matches, so the helper returns 1 and the stream steps back 2.
-                    sr.Position -= (@byteSequence.Length - PadLeftSequence(bytes, @byteSequence));
-                    Array.Clear(bytes, 0, @byteSequence.Length);
+                    buffered.Position -= (byteSequence.Length - PadLeftSequence(bytes, byteSequence));
+                    Array.Clear(bytes, 0, byteSequence.Length);
                 }
             }
 
-            @stream.Position = start;
+            stream.Position = start;
             return -1;
         }
 
@@ -59,11 +59,11 @@ namespace torrirex.utils
                 int n = bytes.Length - i;
                 // New arrays are allocated on every shift, so the cost grows with the square of
                 // the pattern length for each window.
-                byte[] aux1 = new byte[n];
-                byte[] aux2 = new byte[n];
-                Array.Copy(bytes, i, aux1, 0, n);
-                Array.Copy(seqBytes, aux2, n);
-                if (SequenceEqual(aux1, aux2)) return i;
+                byte[] tail = new byte[n];
+                byte[] head = new byte[n];
+                Array.Copy(bytes, i, tail, 0, n);
+                Array.Copy(seqBytes, head, n);
+                if (SequenceEqual(tail, head)) return i;
             }
 
             return i;

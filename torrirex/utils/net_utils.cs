@@ -164,10 +164,7 @@ namespace torrirex.utils
         /// </summary>
         public static IPAddress local_machine_ipv4_address()
         {
-            string strHostName = Dns.GetHostName();
-            IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
-            IPAddress[] addr = ipEntry.AddressList;
-            foreach ( IPAddress ipa in addr )
+            foreach ( IPAddress ipa in Dns.GetHostEntry(Dns.GetHostName()).AddressList )
             {
                 if (ipa.AddressFamily == AddressFamily.InterNetwork)
                 {

@@ -28,7 +28,7 @@ public class app_cache : application_cache_interface
         /// Returns null both when no file is given and when creating the dependency fails; callers
         /// tell these apart by checking depended_file.
         /// </summary>
-        public static CacheDependency create_dependecy(string depended_file)
+        public static CacheDependency create_dependency(string depended_file)
         {
             if (depended_file != null)
             {
@@ -49,8 +49,7 @@ public class app_cache : application_cache_interface
             // through encode_key.
             if (key.IndexOf(separator) > -1)
             {
-                string result = key.Substring(key.IndexOf(separator) + separator.Length);
-                return result;
+                return key.Substring(key.IndexOf(separator) + separator.Length);
             }
 
             return key;
@@ -133,14 +132,14 @@ public class app_cache : application_cache_interface
         lock (cache)
         {
             logger.info("add info to cache, key={0}, object={1}, dependent file={2}, minutes={3}", key, value, depended_file, minutes);
-            var dependecy = details.create_dependecy(depended_file);
+            var dependency = details.create_dependency(depended_file);
 
             logger.info("(depended_file != null) = {0}", depended_file != null);
-            logger.info("(CacheDependency == null) = {0}", null == dependecy);
+            logger.info("(CacheDependency == null) = {0}", null == dependency);
 
             // If a file was given but the dependency could not be built, nothing is cached and no
             // error is raised.
-            if (depended_file != null && dependecy == null) return this;
+            if (depended_file != null && dependency == null) return this;
 
             logger.info("successfully adding...");
 
@@ -150,7 +149,7 @@ public class app_cache : application_cache_interface
             // overwrite.
             cache.Add(need_encode_key ? encode_key(key) : key,
                       value,
-                      dependecy,
+                      dependency,
                       DateTime.Now.AddMinutes(minutes),
                       TimeSpan.Zero, CacheItemPriority.Default,
                       onRemove = delegate(string key1, object value1, CacheItemRemovedReason reason)
@@ -186,12 +185,12 @@ public class app_cache : application_cache_interface
         lock (cache)
         {
             logger.info("insert info to cache, key={0}, object={1}, dependent file={2}, minutes={3}", key, value, depended_file, minutes);
-            var dependecy = details.create_dependecy(depended_file);
+            var dependency = details.create_dependency(depended_file);
 
             logger.info("(depended_file != null) = {0}", depended_file != null);
-            logger.info("(CacheDependency == null) = {0}", null == dependecy);
+            logger.info("(CacheDependency == null) = {0}", null == dependency);
 
-            if (depended_file != null && dependecy == null) return this;
+            if (depended_file != null && dependency == null) return this;
 
             logger.info("successfully adding...");
 
@@ -201,7 +200,7 @@ public class app_cache : application_cache_interface
             // takes no caller callback.
             cache.Insert(encode_key(key),
                               value,
-                              dependecy,
+                              dependency,
                               DateTime.Now.AddMinutes(minutes),
                               TimeSpan.Zero, CacheItemPriority.Default,
                               onRemove = delegate(string key1, object value1, CacheItemRemovedReason reason)

@@ -15,8 +15,7 @@ namespace torrirex.logging
         public static ILogger make_logger()
         {
             // Each call builds a new logger; nothing is cached or shared between callers.
-            ILogger logger = new logger();
-            return logger;
+            return new logger();
         }
 
         /// <summary>
@@ -25,8 +24,7 @@ namespace torrirex.logging
         /// <returns> Созданный хэндлер для консоли</returns>
         public static IHandler make_console_output_handler()
         {
-            IHandler handler = new console_output_handler();
-            return handler;
+            return new console_output_handler();
         }
 
         /// <summary>
@@ -37,8 +35,7 @@ namespace torrirex.logging
         public static IHandler make_file_output_handler(string filename)
         {
             // Every file handler made here passes false as the last constructor argument.
-            IHandler handler = new file_output_handler(filename, false);
-            return handler;
+            return new file_output_handler(filename, false);
         }
 
         /// <summary>
@@ -49,8 +46,7 @@ namespace torrirex.logging
         /// <returns> Созданный хэндлер для записи в файл</returns>
         public static IHandler make_file_output_handler(string filename, long max_size)
         {
-            IHandler handler = new file_output_handler(filename, max_size, false);
-            return handler;
+            return new file_output_handler(filename, max_size, false);
         }
 
         /// <summary>
@@ -62,8 +58,7 @@ namespace torrirex.logging
         /// <returns> Созданный хэндлер для записи в файл</returns>
         public static IHandler make_file_output_handler(string filename, long max_size, int indent_size)
         {
-            IHandler handler = new file_output_handler(filename, max_size, indent_size, false);
-            return handler;
+            return new file_output_handler(filename, max_size, indent_size, false);
         }
 
         /// <summary>
@@ -73,8 +68,7 @@ namespace torrirex.logging
         /// <returns>Созданный хэндлер для записи в eventlog</returns>
         public static IHandler make_eventlog_output_handler(string source_name)
         {
-            IHandler handler = new eventlog_output_handler(source_name);
-            return handler;
+            return new eventlog_output_handler(source_name);
         }
 
         /// <summary>

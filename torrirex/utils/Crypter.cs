@@ -194,8 +194,7 @@ namespace torrirex.utils
 			// stage5- low level return to ANSI
 			// add the control byte: attempt to determine original value
 			int attempt = f2(stage4);
-			string result = crypter.StrRotate(stage4, - attempt);
-			return result;
+			return crypter.StrRotate(stage4, - attempt);
 		}
 
 		public string Decrypt(int aKey, string encrypted)
@@ -235,8 +234,7 @@ namespace torrirex.utils
 			if (str_len >= chars.Length)
 				throw new xCryptError();
 			// decrypt text
-			string result = new string(chars).Substring(1, str_len);
-			return result;
+			return new string(chars).Substring(1, str_len);
 		}
 
 		#endregion

@@ -305,8 +305,7 @@ namespace torrirex.utils
 
         public object from(Type type,object control_value_obj)
         {
-            var value = (string) converter.to(typeof (string), control_value_obj);
-            return value;
+            return (string) converter.to(typeof (string), control_value_obj);
         }
     }
 

@@ -10,22 +10,18 @@ namespace torrirex.utils
         /// </summary>
         public static bool is_set(Enum a1, Enum a2)
         {
-            Enum local_a1 = a1;
-            Enum local_a2 = a2;
-            uint c1 = ((System.IConvertible)local_a1).ToUInt32(null);
-            uint c2 = ((System.IConvertible)local_a2).ToUInt32(null);
+            uint c1 = ((System.IConvertible)a1).ToUInt32(null);
+            uint c2 = ((System.IConvertible)a2).ToUInt32(null);
             return !((c1 & c2) == 0);
         }
 
         public static Enum togle( Enum a1, Enum a2)
         {
-            Enum local_a1 = a1;
-            Enum local_a2 = a2;
-            Int32 c1 = ((System.IConvertible)local_a1).ToInt32(null);
-            Int32 c2 = ((System.IConvertible)local_a2).ToInt32(null);
+            Int32 c1 = ((System.IConvertible)a1).ToInt32(null);
+            Int32 c2 = ((System.IConvertible)a2).ToInt32(null);
             // The result keeps a1's enum type. For example, 0b0110 toggled with 0b0011 gives
             // 0b0101.
-            return (Enum)Enum.ToObject(local_a1.GetType(), c1 ^ c2);
+            return (Enum)Enum.ToObject(a1.GetType(), c1 ^ c2);
         }
 
         public static Enum set( Enum a1, Enum a2, bool value)

@@ -26,12 +26,12 @@ namespace torrirex.utils
         private bool signed_in_from_auth_ticket_;
         private bool getting_started_window_scheduled_;
 
-        private readonly HttpCookieCollection inc = new HttpCookieCollection();
+        private readonly HttpCookieCollection in_cookies_ = new HttpCookieCollection();
         private string path_ = "";
         private readonly Hashtable items_ = new Hashtable();
         private string app_name_ = "/";
         private readonly NameValueCollection query_string_ = new NameValueCollection();
-        private readonly HttpCookieCollection outc = new HttpCookieCollection();
+        private readonly HttpCookieCollection out_cookies_ = new HttpCookieCollection();
 
         public Uri url
         {
@@ -63,12 +63,12 @@ namespace torrirex.utils
 
         public HttpCookieCollection in_cookies
         {
-            get { return inc; }
+            get { return in_cookies_; }
         }
 
         public HttpCookieCollection out_cookies
         {
-            get { return outc; }
+            get { return out_cookies_; }
         }
 
         public Encoding content_encoding

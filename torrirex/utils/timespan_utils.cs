@@ -24,8 +24,8 @@ namespace torrirex.utils
 					throw new FormatException();
 				last_index = m.Index + m.Length;
 				string number = m.Groups[1].Value;
-				string sufix = m.Groups[2].Value;
-				switch (sufix)
+				string suffix = m.Groups[2].Value;
+				switch (suffix)
 				{
 					case "":
 					case "d":

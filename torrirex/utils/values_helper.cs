@@ -796,15 +796,15 @@ namespace torrirex.utils
 
                 if (type != datetime_string_formats.timespan2hm)
                 {
-                    double numh = double.Parse(value.ToString());
+                    double hours = double.Parse(value.ToString());
 
                     if (type == datetime_string_formats.mins2hm)
-                        numh /= 60;
+                        hours /= 60;
 
                     if (type == datetime_string_formats.secs2hm)
-                        numh /= 3600;
+                        hours /= 3600;
 
-                    tspan = TimeSpan.FromHours(numh);
+                    tspan = TimeSpan.FromHours(hours);
                 }
                 else
                 {

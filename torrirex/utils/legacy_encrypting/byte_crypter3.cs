@@ -67,9 +67,7 @@ namespace torrirex.utils.legacy_encrypting
 
             int k = f2(r);
 
-            List<byte> res2 = byte_crypter.StrRotate(r, -k);
-
-            return res2;
+            return byte_crypter.StrRotate(r, -k);
         }
 
         // returning string will be NOT bigger out_len parameter in the constructor
@@ -113,8 +111,7 @@ namespace torrirex.utils.legacy_encrypting
 
             int origlength = aByteCrypter.SymToNum(prepacked[0]);
 
-            var res = (new List<byte>(prepacked)).GetRange(1, origlength);
-            return res;
+            return (new List<byte>(prepacked)).GetRange(1, origlength);
         }
 
         // aux functions

@@ -7,22 +7,19 @@ public static class legacy_login {
 	/// </summary>
 	public static string encrypt_for_login(string uid, string pwd, bool do_encode_empty_too) {
 		var lp = legacy_password.make_from_plain_text(pwd);
-		var encrypted_text = lp.as_encoded_by_length_text(uid, do_encode_empty_too);
-		return encrypted_text;
+		return lp.as_encoded_by_length_text(uid, do_encode_empty_too);
 	}
 
 	public static string encrypt_for_db(string uid, string pwd) {
 		var lp = legacy_password.make_from_plain_text(pwd);
 		// Database storage uses the VersionSig1 encoding rather than the length-based one used for
 		// login.
-		var encrypted_text = lp.as_encoded_text(uid, legacy_password.VersionSig1);
-		return encrypted_text;
+		return lp.as_encoded_text(uid, legacy_password.VersionSig1);
 	}
 
 	public static string decrypt(string uid, string pwd) {
 		var lp = legacy_password.make_from_encoded_text(uid, pwd);
-		var plain_text = lp.as_plain_text();
-		return plain_text;
+		return lp.as_plain_text();
 	}
 }
 }

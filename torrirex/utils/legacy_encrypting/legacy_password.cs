@@ -83,15 +83,13 @@ namespace torrirex.utils.legacy_encrypting
         private static byte[] unicode_to_macroman(string un_str)
         {
             Encoding macroman = new mac_roman_encoding();
-            var res = macroman.GetBytes(un_str);
-            return res;
+            return macroman.GetBytes(un_str);
         }
 
         private static string macroman_to_unicode(List<byte> macroman_bytes)
         {
             Encoding macroman = new mac_roman_encoding();
-            var res = macroman.GetString(macroman_bytes.ToArray());
-            return res;
+            return macroman.GetString(macroman_bytes.ToArray());
         }
 
         private readonly List<byte> m_password;

@@ -15,7 +15,7 @@ namespace torrirex.utils.web
         private readonly static Regex ff_version_regex = new Regex(@"Firefox/([\d^.]+)");
         private readonly static Regex ie_version_regex = new Regex(@"MSIE\s+([\d^.]+)");
         private readonly static Regex trident_version_regex = new Regex(@"Trident/([\d^.]+)");
-        private readonly static Regex safai_build_regex = new Regex(@"Safari/(\d+)");
+        private readonly static Regex safari_build_regex = new Regex(@"Safari/(\d+)");
 
         private readonly string user_agent;
 
@@ -204,7 +204,7 @@ namespace torrirex.utils.web
 
         public bool is_safari_1_3_or_highter_()
         {
-            var m = safai_build_regex.Match(user_agent);
+            var m = safari_build_regex.Match(user_agent);
             if (!m.Success)
                 return false;
              
@@ -221,7 +221,7 @@ namespace torrirex.utils.web
             if (user_agent.IndexOf("Opera") != -1)
                 return true;
                         
-            var m = safai_build_regex.Match(user_agent);
+            var m = safari_build_regex.Match(user_agent);
             if (!m.Success)
                 return false;
             
@@ -234,7 +234,7 @@ namespace torrirex.utils.web
 
         public bool is_safari_3_0_or_higher_()
         {
-            var m = safai_build_regex.Match(user_agent);
+            var m = safari_build_regex.Match(user_agent);
             if (!m.Success)
                 return false;
             

@@ -40,7 +40,7 @@ namespace torrirex.logging
         /// <summary>
         /// Removes a handler added earlier through add_handler.
         /// </summary>
-        void remove_handler(IHandler response);
+        void remove_handler(IHandler handler);
         /// <summary>
         /// Exposes the list of handlers as a List, so callers can see the current set.
         /// </summary>

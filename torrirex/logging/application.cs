@@ -64,7 +64,7 @@ namespace torrirex.logging
 
             }
 
-            public void remove_handler(IHandler response)
+            public void remove_handler(IHandler handler)
             {
             
             }
@@ -151,7 +151,7 @@ namespace torrirex.logging
                 
             }
 
-            public void remove_handler(IHandler response)
+            public void remove_handler(IHandler handler)
             {
             
             }

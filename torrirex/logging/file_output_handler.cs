@@ -78,7 +78,7 @@ namespace torrirex.logging
         protected void archive_file() {
             close();
             FileInfo current_path = new FileInfo(filename);
-            string arch_path = Path.Combine(current_path.DirectoryName, file_output_handler_details.details.get_arhive_filename(filename));
+            string arch_path = Path.Combine(current_path.DirectoryName, file_output_handler_details.details.get_archive_filename(filename));
             // Only one archive is kept; any earlier one is replaced.
             if(File.Exists(arch_path)) {
                 File.Delete(arch_path);

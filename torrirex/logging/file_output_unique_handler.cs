@@ -11,13 +11,13 @@ namespace torrirex.logging {
 		[ThreadStatic]
 		readonly IHandler impl_;
 		readonly string mutex_name_;
-		readonly Mutex mt_;
+		readonly Mutex mutex_;
 
 		/// <summary>
 		/// Appends "_mx", so "app" names the system-wide mutex "app_mx"; processes passing the same
 		/// name share one lock.
 		/// </summary>
-		static string mt_name(string s) {
+		static string make_mutex_name(string s) {
 			return string.Format("{0}_mx", s);
 		}
 
@@ -28,17 +28,17 @@ namespace torrirex.logging {
 
 
 		public file_output_unique_handler(string mutex_name, string filename, long max_size) {
-			mutex_name_ = mt_name(mutex_name);
+			mutex_name_ = make_mutex_name(mutex_name);
 			// The mutex starts unowned; each call takes it only for the length of its own
 			// operation.
-			mt_ = new Mutex(false, mutex_name_);
+			mutex_ = new Mutex(false, mutex_name_);
 			impl_ = new file_output_handler(filename, max_size, false);
 		}
 
 
 		public file_output_unique_handler(string mutex_name, string filename, long max_size, int indent_size) {
-			mutex_name_ = mt_name(mutex_name);
-			mt_ = new Mutex(false, mutex_name_);
+			mutex_name_ = make_mutex_name(mutex_name);
+			mutex_ = new Mutex(false, mutex_name_);
 			impl_ = new file_output_handler(filename, max_size, indent_size, false);
 		}
 
@@ -99,7 +99,7 @@ namespace torrirex.logging {
 
 
 		public logging_handler_formatter_interface formatter {
-			get { return (impl_.formatter); }
+			get { return impl_.formatter; }
 			set { impl_.formatter = value; }
 		}
 
@@ -111,7 +111,7 @@ namespace torrirex.logging {
 
 		void IDisposable.Dispose() {
 			impl_.Dispose();
-			mt_.Close();
+			mutex_.Close();
 		}
 
 		#endregion
@@ -120,7 +120,7 @@ namespace torrirex.logging {
 		private bool acquire_mutex() {
 			// Waits at most five seconds; on timeout the call is skipped, so the entry is lost
 			// rather than blocking.
-			if (mt_.WaitOne(TimeSpan.FromSeconds(5), false)) {
+			if (mutex_.WaitOne(TimeSpan.FromSeconds(5), false)) {
 				return true;
 			}
 
@@ -129,7 +129,7 @@ namespace torrirex.logging {
 
 
 		private void release_mutex() {
-			mt_.ReleaseMutex();
+			mutex_.ReleaseMutex();
 		}
 	}
 }

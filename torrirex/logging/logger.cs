@@ -17,7 +17,7 @@ namespace torrirex.logging
         {
             if (need_logging(logging_level, subsystem))
             {
-                var handlers = this.handles();
+                var handlers = this.handlers_snapshot();
                 foreach(var handler in handlers)
                 {
                     handler.log(logging_level, subsystem, message);    
@@ -27,7 +27,7 @@ namespace torrirex.logging
 
         public void indent(int indent)
         {
-            var handlers = this.handles();
+            var handlers = this.handlers_snapshot();
             foreach(var handler in handlers)
             {
                 handler.indent(indent);
@@ -36,7 +36,7 @@ namespace torrirex.logging
 
         #endregion
 
-        IHandler[]  handles()
+        IHandler[]  handlers_snapshot()
         {
             var handles = new List<IHandler>();
             lock (handlers_lock_)
@@ -125,12 +125,10 @@ namespace torrirex.logging
 
         config_file.config_settings_interface ILogger.get_traces()
         {
-            var res = new config_file.config_settings();
             lock (traces_lock_)
             {
-                res = (config_file.config_settings) traces.Clone();
+                return (config_file.config_settings) traces.Clone();
             }
-            return res;
         }
 
         public bool need_logging(LoggingLevel log_level, string subsystem)

@@ -53,7 +53,7 @@ namespace torrirex.logging
 
         #endregion
 
-        #region -- storgae  --
+        #region -- storage  --
 
         public void add_handler(IHandler handler)
         {

@@ -16,7 +16,7 @@ namespace torrirex.logging.file_output_handler_details
         /// <summary>
         /// The archive's file name: "app.log" gives "app.old.log".
         /// </summary>
-        public static string get_arhive_filename(string filename)
+        public static string get_archive_filename(string filename)
         {
             return Path.GetFileNameWithoutExtension(filename) + ".old" + Path.GetExtension(filename);
         }

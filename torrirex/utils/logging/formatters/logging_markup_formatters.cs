@@ -68,7 +68,7 @@ namespace torrirex.utils.logging.formatters
             {
                 if(peekch()==_open_block_char)
                 {
-                    dom.Add((object)parse_block());
+                    dom.Add(parse_block());
                 }
                 else
                 {
@@ -101,7 +101,7 @@ namespace torrirex.utils.logging.formatters
                 char c = peekch();
                 if(c==_open_block_char)
                 {
-                    dom.Add((object)parse_block());
+                    dom.Add(parse_block());
                 }
                 else if(c==_delimiter_char)
                 {

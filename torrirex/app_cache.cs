@@ -143,8 +143,6 @@ public class app_cache : application_cache_interface
 
             logger.info("successfully adding...");
 
-            CacheItemRemovedCallback onRemove = null;
-           
             // Cache.Add leaves an existing entry under the same key in place; use insert to
             // overwrite.
             cache.Add(need_encode_key ? encode_key(key) : key,
@@ -152,7 +150,7 @@ public class app_cache : application_cache_interface
                       dependency,
                       DateTime.Now.AddMinutes(minutes),
                       TimeSpan.Zero, CacheItemPriority.Default,
-                      onRemove = delegate(string key1, object value1, CacheItemRemovedReason reason)
+                      delegate(string key1, object value1, CacheItemRemovedReason reason)
                                      {
                                          logger.info("removing added from cache {0}, {1}, because of: {2}",
                                                      key1, value1, reason);
@@ -194,8 +192,6 @@ public class app_cache : application_cache_interface
 
             logger.info("successfully adding...");
 
-            CacheItemRemovedCallback onRemove = null;
-            
             // Insert overwrites any existing entry and, unlike add, always encodes the key and
             // takes no caller callback.
             cache.Insert(encode_key(key),
@@ -203,7 +199,7 @@ public class app_cache : application_cache_interface
                               dependency,
                               DateTime.Now.AddMinutes(minutes),
                               TimeSpan.Zero, CacheItemPriority.Default,
-                              onRemove = delegate(string key1, object value1, CacheItemRemovedReason reason)
+                              delegate(string key1, object value1, CacheItemRemovedReason reason)
                                              {
                                                  logger.info("removing inserted from cache {0}, {1}, because of: {2}",
                                                              key1, value1, reason);

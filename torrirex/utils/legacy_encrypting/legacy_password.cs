@@ -180,33 +180,33 @@ namespace torrirex.utils.legacy_encrypting
 
                 List<byte> preEncoded_str = new List<byte>(kOutLen);
                 byte_crypter aCrypter = new byte_crypter(
-                    "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghjiklmnopqrstuvwxyz@%");
+                    crypter_charsets.CRYPTER_SET64);
                 for (int i = 0; i < kOutLen; i++)
                 {
                     preEncoded_str.Add(aCrypter.NumToSym(vPackArr[i]));
                 }
 
                 byte_crypter3 eCrypter = new byte_crypter3(
-                    "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghjiklmnopqrstuvwxyz@%", 16);
+                    crypter_charsets.CRYPTER_SET64, 16);
 
                 return eCrypter.Encrypt(aKey, preEncoded_str);
             }
 
             private static List<byte> decrypt_ver1(int aKey, List<byte> aEncrypted)
             {
-                const int vEncLenght = 16;
-                const int vLenght = 14;
+                const int vEncLength = 16;
+                const int vLength = 14;
 
                 byte_crypter3 eCrypter = new byte_crypter3(
-                    "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghjiklmnopqrstuvwxyz@%", vEncLenght);
+                    crypter_charsets.CRYPTER_SET64, vEncLength);
 
-                List<byte> vDecrStrRaw = eCrypter.Decrypt(aKey, aEncrypted.trancate(vEncLenght));
+                List<byte> vDecrStrRaw = eCrypter.Decrypt(aKey, aEncrypted.trancate(vEncLength));
 
-                int[] vPackArr = new int[vLenght];
+                int[] vPackArr = new int[vLength];
 
                 byte_crypter aCrypter = new byte_crypter(
-                    "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghjiklmnopqrstuvwxyz@%");
-                for (int i = 0; i < vLenght; ++i)
+                    crypter_charsets.CRYPTER_SET64);
+                for (int i = 0; i < vLength; ++i)
                 {
                     vPackArr[i] = aCrypter.SymToNum(vDecrStrRaw[i]);
                 }
@@ -279,7 +279,7 @@ namespace torrirex.utils.legacy_encrypting
             private static List<byte> encrypt_old(int aKey, List<byte> aStr)
             {
                 byte_crypter3 aCrypter = new byte_crypter3(
-                    "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghjiklmnopqrstuvwxyz", 12);
+                    crypter_charsets.CRYPTER_SET62, 12);
 
                 return aCrypter.Encrypt(aKey, aStr.trancate(10));
             }
@@ -287,7 +287,7 @@ namespace torrirex.utils.legacy_encrypting
             private static List<byte> decrypt_old(int aKey, List<byte> aEncrypted)
             {
                 byte_crypter3 aCrypter = new byte_crypter3(
-                    "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghjiklmnopqrstuvwxyz", 12);
+                    crypter_charsets.CRYPTER_SET62, 12);
 
                 return aCrypter.Decrypt(aKey, aEncrypted.trancate(12));
             }

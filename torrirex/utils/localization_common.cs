@@ -4,18 +4,18 @@ namespace torrirex.utils
 {
     public class localization_common
     {
-        static readonly object cc_fun_sync_ = new object();
+        static readonly object context_culture_getter_sync_ = new object();
         public delegate CultureInfo context_culture_fun();
-        static context_culture_fun cc_fun_;
+        static context_culture_fun context_culture_getter_;
         public static void set_context_culture_getter(context_culture_fun fun)
         {
-            if (cc_fun_ != null)
+            if (context_culture_getter_ != null)
                 return;
-            lock (cc_fun_sync_)
+            lock (context_culture_getter_sync_)
             {
-                if (cc_fun_ == null)
+                if (context_culture_getter_ == null)
                 {
-                    cc_fun_ = fun;
+                    context_culture_getter_ = fun;
                 }
             }
 
@@ -24,10 +24,9 @@ namespace torrirex.utils
         {
             get
             {
-                CultureInfo result = cc_fun_ != null
-                                 ? cc_fun_()
+                return context_culture_getter_ != null
+                                 ? context_culture_getter_()
                                  : application_context.current.context_culture;
-                return result;
             }
         }
 

@@ -149,8 +149,7 @@ namespace torrirex.utils
             foreach (string f in files)
             {
                 // The names from walk_directories already start with the root.
-                string full_file_name = f;
-                File.SetAttributes(full_file_name, File.GetAttributes(full_file_name) & ~FileAttributes.ReadOnly);
+                File.SetAttributes(f, File.GetAttributes(f) & ~FileAttributes.ReadOnly);
             }
         }
 
@@ -354,7 +353,7 @@ namespace torrirex.utils
             , IEnumerable<string> cmd_args
             )
         {
-            ProcessStartInfo psi = new ProcessStartInfo()
+            return new ProcessStartInfo()
                                        {
                                            CreateNoWindow = true,
                                            FileName = exe_path,
@@ -366,7 +365,6 @@ namespace torrirex.utils
                                            RedirectStandardOutput = true,
                                            RedirectStandardError = false
                                        };
-            return psi;
         }
 
         private static void on_data_received(

@@ -453,13 +453,13 @@ namespace torrirex.utils
         public static object convert_to_1(object o)
         {
             var o_num = (int?) o;
-            return o_num != null ? (nullable_int)((int?)o).Value : nullable_int.Null;
+            return o_num != null ? (nullable_int)o_num.Value : nullable_int.Null;
         }
 
         public static object convert_to_2(object o)
         {
             var o_num = (nullable_int) o;
-            return !o_num.IsNull ? (int?) ((nullable_int) o).value : null;
+            return !o_num.IsNull ? (int?) o_num.value : null;
         }
     }
 

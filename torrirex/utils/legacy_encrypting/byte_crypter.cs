@@ -58,10 +58,10 @@ namespace torrirex.utils.legacy_encrypting
             }
             else
             {
-                byte[] tst = new byte[blen];
+                byte[] reversed = new byte[blen];
                 for (int i = 1; i <= blen; ++i)
-                    tst[i - 1] = buf[blen - i];
-                return new List<byte>(tst);
+                    reversed[i - 1] = buf[blen - i];
+                return new List<byte>(reversed);
             }
         }
 
@@ -70,12 +70,12 @@ namespace torrirex.utils.legacy_encrypting
             if (aModulo == 0)
                 aModulo = modulo_;
 
-            int tst = 0;
+            int num = 0;
             for (int i = 0; i < aString.Count; i++)
             {
-                tst = tst*aModulo + SymToNum(aString[i]);
+                num = num*aModulo + SymToNum(aString[i]);
             }
-            return tst;
+            return num;
         }
 
         public static List<byte> StrRotate(List<byte> str, int factor)

@@ -92,13 +92,13 @@ namespace torrirex.utils.legacy_encrypting
             t = byte_crypter.StrRotate(t, i);
 
             // unpack data
-            List<byte> r8 = b.GetRange(1, b.Count - 1);
+            List<byte> rest = b.GetRange(1, b.Count - 1);
 
-            byte[] prepacked = r8.ToArray();
+            byte[] prepacked = rest.ToArray();
             for (i = 0; i < prepacked.Length; i++)
             {
                 prepacked[i] = aByteCrypter.NumToSym(
-                    (modulo_ + aByteCrypter.SymToNum(r8[i]) - aByteCrypter.SymToNum(t[i%t.Count]))%modulo_);
+                    (modulo_ + aByteCrypter.SymToNum(rest[i]) - aByteCrypter.SymToNum(t[i%t.Count]))%modulo_);
             }
 
             int desired_length = most_base_ -

@@ -328,19 +328,19 @@ namespace torrirex.utils.legacy_encrypting
                 return 12456787 + tmpPack%17*1000 + tmpPack%29*10;
             }
 
-            private static bool equal_version(string ver, List<byte> tst)
+            private static bool equal_version(string ver, List<byte> text)
             {
-                return equal_version(ver, tst.to_str());
+                return equal_version(ver, text.to_str());
             }
 
-            private static bool equal_version(string ver, string tst)
+            private static bool equal_version(string ver, string text)
             {
-                if (string.IsNullOrEmpty(tst))
+                if (string.IsNullOrEmpty(text))
                     return false;
-                if (tst.Length > ver.Length)
-                    return (tst.Substring(0, ver.Length) == ver);
+                if (text.Length > ver.Length)
+                    return (text.Substring(0, ver.Length) == ver);
                 else return
-                    tst.Length == ver.Length && tst == ver;
+                    text.Length == ver.Length && text == ver;
             }
 
             private static List<byte> concat(string ver, IEnumerable<byte> str)

@@ -143,7 +143,7 @@ namespace torrirex.utils
 
             private static void break_preserve_entities( StringBuilder sb, string solid_text, int max_width )
             {
-                List<string> ent = get_entities_from_string( ref solid_text );
+                List<string> entities = get_entities_from_string( ref solid_text );
                 // max_width must be positive, or i never advances.
                 for ( int i = 0; i < solid_text.Length; i += max_width )
                 {
@@ -151,7 +151,7 @@ namespace torrirex.utils
                     {
                         append_wbr( sb );
                     }
-                    sb.Append( set_entities_for_string( solid_text.Substring( i, Math.Min( solid_text.Length - i, max_width ) ), ent ) );
+                    sb.Append( set_entities_for_string( solid_text.Substring( i, Math.Min( solid_text.Length - i, max_width ) ), entities ) );
                 }
             }
 
@@ -209,26 +209,26 @@ namespace torrirex.utils
                 return ret;
             }
 
-            public static string set_entities_for_string( string pp, List<string> ent )
+            public static string set_entities_for_string( string text, List<string> entities )
             {
                 int j = 0;
-                string ppp = pp;
+                string result = text;
                 // Placeholders are filled left to right from the head of the list.
-                for ( int i = 0; i < ent.Count; i++ )
+                for ( int i = 0; i < entities.Count; i++ )
                 {
-                    int index = ppp.IndexOf( pseudo_wordbreak );
+                    int index = result.IndexOf( pseudo_wordbreak );
                     if ( index == -1 )
                     {
                         break;
                     }
-                    ppp = ppp.Remove( index, 1 );
-                    ppp = ppp.Insert( index, ent[i] );
+                    result = result.Remove( index, 1 );
+                    result = result.Insert( index, entities[i] );
                     j++;
                 }
                 // Used entities are dropped so the next chunk of the same word starts with its own
                 // first entity.
-                ent.RemoveRange( 0, j );
-                return ppp;
+                entities.RemoveRange( 0, j );
+                return result;
             }
         }
     }
